@@ -1,0 +1,14 @@
+using System;
+
+namespace ElveRen.LocalStore
+{
+  public interface IPreferences : IDisposable
+  {
+    string Folder { get; }
+    void Set<T>(string key, T obj);
+    /// <summary>
+    /// Returns defaultValue when the key is absent or holds null.
+    /// </summary>
+    T Get<T>(string key, T defaultValue = default(T));
+  }
+}

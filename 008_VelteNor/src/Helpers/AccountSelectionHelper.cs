@@ -1,0 +1,36 @@
+using SuiteCRMClient;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows.Forms;
+using SyriBex.RESTObjects;
+using VelteNor.Forms;
+
+namespace VelteNor.Helpers
+{
+	public static class AccountSelectionHelper
+	{
+		/// <summary>
+		/// Returns the chosen account's name, or an empty string when the dialog yields no
+		/// selection; the text box receives the account's id, not its name.
+		/// </summary>
+		public static string SelectAccount(List<eNameValue> accounts, TextBox accountTextBox)
+		{
+			var result = string.Empty;
+			///Default value
+
+			var frmSelectAccount = new frmSelectAccount();
+			frmSelectAccount.SetAccounts(accounts);
+
+			var selectedAccount = frmSelectAccount.ShowWithResult();
+			if (!string.IsNullOrEmpty(selectedAccount.ResultString))
+			{
+				// The first account with a matching name wins, so duplicate names always resolve
+				// to the earliest entry's id.
+				var selectedAccountId = accounts.FirstOrDefault(x => x.name == selectedAccount.ResultString).value;
+				result = selectedAccount.ResultString;
+				accountTextBox.Text = selectedAccountId;
+			}
+			return result;
+		}
+	}
+}
