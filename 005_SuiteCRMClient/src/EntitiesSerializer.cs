@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
-using SyriBex.Entities.MSSQL.Interfaces;
 using Utils;
 using SyriBex.Entities.OUTLOOK.Interfaces;
 using SyriBex.Factories;
@@ -68,8 +67,8 @@ namespace SuiteCRMClient
             {
                 try
                 {
-                    if (dictionary.ContainsKey(item.Name)) COMHelper.SetProperty(deserializedValue, item.Name, dictionary[item.Name]);
-                    else COMHelper.SetProperty(deserializedValue, item.Name, "");
+                    if (dictionary.ContainsKey(item.Name)) new COMHelper().SetProperty(deserializedValue, item.Name, dictionary[item.Name]);
+                    else new COMHelper().SetProperty(deserializedValue, item.Name, "");
                 }
                 catch (Exception e) {}
             }

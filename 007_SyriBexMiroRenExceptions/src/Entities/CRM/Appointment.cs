@@ -1,0 +1,23 @@
+using SyriBex.Entities.OUTLOOK.Interfaces;
+
+namespace SyriBex.Entities.CRM
+{
+    /// <summary>
+    /// A record of the Meetings module.
+    /// </summary>
+    public class Appointment : CrmEntity
+    {
+        public Appointment(string userId, IOutlookItem outlookItem = null) : base(userId, outlookItem)
+        {
+        }
+
+        public string name { get; set; }
+        public string location { get; set; }
+        public string status { get; set; }
+        public string date_start { get; set; }
+        public string date_end { get; set; }
+        public string duration_hours { get; set; }
+        public string duration_minutes { get; set; }
+        public string description { get; set; }
+    }
+}

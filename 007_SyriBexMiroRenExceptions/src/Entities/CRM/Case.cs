@@ -1,0 +1,19 @@
+using SyriBex.Entities.OUTLOOK.Interfaces;
+
+namespace SyriBex.Entities.CRM
+{
+    public class Case : CrmEntity
+    {
+        public Case(string userId, IOutlookItem outlookItem = null) : base(userId, outlookItem)
+        {
+        }
+
+        public string name { get; set; }
+        public string account_id { get; set; }
+        public string account_name { get; set; }
+        public string priority { get; set; }
+        public string status { get; set; }
+        public string type { get; set; }
+        public string description { get; set; }
+    }
+}

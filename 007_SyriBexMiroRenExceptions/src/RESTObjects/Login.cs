@@ -1,0 +1,7 @@
+namespace SyriBex.RESTObjects
+{
+    public class Login
+    {
+        public string SessionID { get; set; }
+    }
+}
