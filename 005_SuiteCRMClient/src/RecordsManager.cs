@@ -89,7 +89,7 @@ namespace SuiteCRMClient
             return result;
         }
 
-        public async Task<List<T>> FindItems (string where, object[] link_name_to_fields_array_value, Action<int> progressListener = null)
+        public async Task<List<T>> FindItems (string where, object[] link_name_to_fields_array_value = null, Action<int> progressListener = null)
         {
             Dictionary<string, PropertyInfo> properties = _propertiesCache[_type];
             string[] fields = properties.Keys.ToArray();

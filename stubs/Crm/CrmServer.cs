@@ -596,12 +596,15 @@ namespace CrmStandIn
             return result.Where(r => !IsDeleted(r)).ToList();
         }
 
-        /// <summary>The module a link name points at: the one whose lowercase name is the link.</summary>
+        /// <summary>
+        /// The module a link name points at: the one whose lowercase name is the link, or its plural
+        /// ("emailaddress" -> EmailAddresses).
+        /// </summary>
         string LinkModule(string link)
         {
             string key = (link ?? "").Replace("_", "").ToLowerInvariant();
             return Modules.Concat(tables.Keys)
-                .FirstOrDefault(m => m.Replace("_", "").ToLowerInvariant() == key);
+                .FirstOrDefault(m => new[] { key, key + "s", key + "es" }.Contains(m.Replace("_", "").ToLowerInvariant()));
         }
 
         JToken SetEntry(JObject data, User user)

@@ -1,21 +1,17 @@
-using Common.Models.CrmModels;
-using Common.Network;
 using Microsoft.Office.Interop.Outlook;
 using SuiteCRMClient;
-using SuiteCRMClient.RESTObjects;
+using SyriBex.RESTObjects;
 using Utils;
-using AddIn;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using System.Text;
 using System;
 using System.Linq;
-using Common.Models;
+using Configs = SolmeDor.Configs;
 using SolmeDor.Configs;
 using SyriBex.Entities.CRM;
 using SyriBex.MiroRenExceptions;
 using VelteNor;
-using VelteNor.Factories.OutlookToSugarCrmMappingFactory;
 using VelteNor.Services;
 
 namespace ElveRen.MailSync
@@ -26,14 +22,14 @@ namespace ElveRen.MailSync
     public class OutlookCurrentSentMailSavingService
     {
         private readonly CRMUsersession _crmUserSession;
-        private readonly CrmApiFacade _crmApi;
+        private readonly clsSuiteCRMHelper _crmApi;
         private clsSuiteCRMHelper clsSuiteCRMHelper;
         private EmailAddressRegistrationService EmailAddressRegistrationService;
 
         public OutlookCurrentSentMailSavingService(CRMUsersession crmUserSessiony)
         {
             _crmUserSession = crmUserSessiony;
-            _crmApi = new CrmApiFacade();
+            _crmApi = new clsSuiteCRMHelper();
             // The registration service shares this session, so created addresses belong to the
             // same CRM user.
             EmailAddressRegistrationService = new EmailAddressRegistrationService(_crmUserSession);
@@ -206,7 +202,7 @@ namespace ElveRen.MailSync
                 Logger.Exception<OutlookCurrentSentMailSavingService>("getRecepients error", e, true);
             }
         }
-        protected string convertToNames(StringBuilder sb, Dictionary<string, EntryList> entries)
+        protected string convertToNames(StringBuilder sb, Dictionary<string, eGetEntryListResult> entries)
         {
             var sbNames = new StringBuilder();
             foreach (string s in EmailAddressesHelper.SeparateEmails(sb.ToString()))
@@ -221,10 +217,10 @@ namespace ElveRen.MailSync
             }
             return sbNames.ToString().Trim();
         }
-        private string getAlias(string email, Dictionary<string, EntryList> entries)
+        private string getAlias(string email, Dictionary<string, eGetEntryListResult> entries)
         {
             string fiasco = email;
-            foreach (EntryList entry in entries.Values)
+            foreach (eGetEntryListResult entry in entries.Values)
             {
                 var entryListItem = entry.entry_list.FirstOrDefault(x => x.NameValues.FirstOrDefault(y => y.name == "email1").value == email);
                 if (entryListItem != null && entryListItem.NameValues != null)
@@ -352,9 +348,9 @@ namespace ElveRen.MailSync
         }
 
 
-        protected string getBigBrotherId(Dictionary<string, EntryList> contactsList)
+        protected string getBigBrotherId(Dictionary<string, eGetEntryListResult> contactsList)
         {
-            foreach (EntryList entry in contactsList.Values)
+            foreach (eGetEntryListResult entry in contactsList.Values)
             {
                 if (entry.entry_list.Length != 0)
                 {
@@ -385,13 +381,13 @@ namespace ElveRen.MailSync
             return result;
         }
 
-        private async Task<EntryList> addExistedEmails(string[] splitsAddresses, List<string> result)
+        private async Task<eGetEntryListResult> addExistedEmails(string[] splitsAddresses, List<string> result)
         {
             var emailFilterWhere = quoteAddressesForQuery(splitsAddresses);
             var where = string.Format("email_addresses.email_address IN ({0}) AND email_addresses.deleted = 0", emailFilterWhere);
 
             // Only addresses not marked deleted are returned, ordered by date_entered.
-            var emailAddressInfo = await new CrmApiFacade().GetEntryList(Configs.CrmModulesConfig.EmailAddresses.Plural, where, "date_entered",0,false, new string[0]);
+            var emailAddressInfo = await new clsSuiteCRMHelper().GetEntryList(Configs.CrmModulesConfig.EmailAddresses.Plural, where, "date_entered",0,false, new string[0]);
             if (emailAddressInfo != null && emailAddressInfo.entry_list != null)
             {
                 // Null entries and entries without an id are skipped, so result holds only usable
@@ -408,7 +404,7 @@ namespace ElveRen.MailSync
                 "'" + (a ?? string.Empty).Replace("\\", "\\\\").Replace("'", "''") + "'"));
         }
 
-        private async Task createEmailAddressesIfNeed(string[] splitsAddresses, EntryList emailAddressInfo, List<string> result)
+        private async Task createEmailAddressesIfNeed(string[] splitsAddresses, eGetEntryListResult emailAddressInfo, List<string> result)
         {
             try
             {

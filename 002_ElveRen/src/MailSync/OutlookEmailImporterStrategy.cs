@@ -7,7 +7,7 @@ using System.Net;
 using System.Text;
 using System.Threading.Tasks;
 using Utils;
-using SolmeDor;
+using Configs = SolmeDor.Configs;
 using SyriBex;
 using SyriBex.Common;
 using SyriBex.Entities.CRM;
@@ -147,7 +147,7 @@ namespace ElveRen.MailSync
                     // Releasing the reference is needed because Outlook keeps the item loaded
                     // while a COM reference is alive. This runs after Delete too, since the
                     // reference still exists then.
-                    global::System.Runtime.InteropServices.Marshal.ReleaseComObject(mailItem);
+                    CleaningUtil.Clear(mailItem, "mail item");
                 }
             }
             return false;
@@ -286,7 +286,7 @@ namespace ElveRen.MailSync
             {
                 if (item != null)
                 {
-                    global::System.Runtime.InteropServices.Marshal.ReleaseComObject(item);
+                    CleaningUtil.Clear(item, "post item");
                     item = null;
                 }
             }

@@ -4,7 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Utils;
-using SolmeDor;
+using Configs = SolmeDor.Configs;
 using VelteNor.Services;
 
 namespace ElveRen.MailSync

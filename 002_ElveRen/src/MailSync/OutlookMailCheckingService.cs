@@ -1,3 +1,4 @@
+using ElveRen.LocalStore;
 using ElveRen.OutlookOriented;
 using ElveRen.Properties;
 using System;
@@ -17,8 +18,6 @@ using SyriBex.Entities.CRM;
 using System.Diagnostics;
 using SuiteCRMClient;
 using SyriBex.Entities;
-using SyriBex.Entities.CRM.ModelItems;
-using SyriBex.Entities.CRM.SugarFieldTypes;
 
 namespace ElveRen.MailSync
 {
@@ -343,7 +342,7 @@ namespace ElveRen.MailSync
                         Utils.ListenerCaller.Progress(reportProgress, "Success", -1);
                         // The sync mark is saved only after both directions succeed. A pass that
                         // fails or is cancelled leaves the previous mark in place.
-                        _crmUserSession.Preferences.Set(startedAt);
+                        _crmUserSession.Preferences.Set(PublicPreferencesKeys.LastSentItemsSynchronizationAt, startedAt);
                     }
                     synchronizationResult.Done = true; // if we cat here then it is all done
                 }

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
-using System.Runtime.InteropServices;
 using Microsoft.Office.Interop.Outlook;
+using Utils;
 
 namespace ElveRen.MailSync
 {
@@ -24,7 +24,7 @@ namespace ElveRen.MailSync
         {
             // Only the new mails are live COM objects, and each one is released here. Using them
             // after Dispose fails.
-            NewMailsDetected.ForEach(i => Marshal.ReleaseComObject(i));
+            NewMailsDetected.ForEach(i => CleaningUtil.Clear(i, "new mail"));
         }
         #endregion
     }

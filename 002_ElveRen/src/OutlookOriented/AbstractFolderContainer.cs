@@ -25,8 +25,8 @@ namespace ElveRen.OutlookOriented
         /// </summary>
         public override void Dispose()
         {          
-            if (Folder != null) Marshal.ReleaseComObject(Folder);
-            if (Recipient != null) Marshal.ReleaseComObject(Recipient);
+            if (Folder != null) CleaningUtil.Clear(Folder, "folder");
+            if (Recipient != null) CleaningUtil.Clear(Recipient, "recipient");
         }
     }
 }

@@ -56,9 +56,9 @@ namespace ElveRen.OutlookOriented
         {
             try
             {
-                Marshal.ReleaseComObject(Instance._store);
-                Marshal.ReleaseComObject(Instance._nameSpace);
-                Marshal.ReleaseComObject(Instance._application);
+                CleaningUtil.Clear(Instance._store, "store");
+                CleaningUtil.Clear(Instance._nameSpace, "namespace");
+                CleaningUtil.Clear(Instance._application, "application");
             }
             catch (Exception exception)
             {
@@ -297,7 +297,7 @@ namespace ElveRen.OutlookOriented
             {
                 try
                 {
-                    MAPIFolder mapiFolder1 = parentFolder.Folders.Add((object)name, type);
+                    MAPIFolder mapiFolder1 = parentFolder.Folders.Add(name, type);
                     if (mapiFolder1 == null)
                         throw new NullReferenceException();
                     else
@@ -362,7 +362,7 @@ namespace ElveRen.OutlookOriented
             {
                 foreach (Account account in accounts)
                 {
-                    Marshal.FinalReleaseComObject(account);
+                    CleaningUtil.ClearComObject(account);
                 }
             }
             catch (Exception exception)
@@ -405,7 +405,7 @@ namespace ElveRen.OutlookOriented
             }
             finally
             {
-                Marshal.ReleaseComObject(store);
+                CleaningUtil.Clear(store, "store");
             }
             return discoveryResult;
         }

@@ -1,6 +1,5 @@
 using SuiteCRMClient;
-using SuiteCRMClient.ConvertationModule;
-using SuiteCRMClient.RESTObjects;
+using static SuiteCRMClient.ConvertationModule;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -56,7 +55,7 @@ namespace ElveRen.OutlookOriented
                     if (olitem != null && OutlookItemsMarkingHelper.GetCRMIdMark(olitem) != equivalent.id)
                     {
                         outlookItem.EntryID = equivalent.id;
-                        OutlookItemsMarkingHelper.SetCRMIdMark(olitem, equivalent.id);
+                        OutlookItemsMarkingHelper.SetCRMIdMark(olitem, equivalent.id, true);
                     }
                 }
                 TCrm newEquivalent = CrmItemsFactory.GetCrmItem(type, _crmUserSession != null ? _crmUserSession.UserId : string.Empty, outlookItem) as TCrm;

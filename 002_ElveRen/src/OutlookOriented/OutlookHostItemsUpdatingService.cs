@@ -146,8 +146,8 @@ namespace ElveRen.OutlookOriented
 				_comHelper.SetProperty(comItem, propName, result);
 			}
 			CategorizingHelper.Categorize(comItem, module);
-			OutlookItemsMarkingHelper.SetCrmUserMarks(comItem, _crmUserSession);
-			OutlookItemsMarkingHelper.SetCRMIdMark(comItem, outlookItem.EntryID);
+			OutlookItemsMarkingHelper.SetCrmUserMarks(comItem, _crmUserSession, false);
+			OutlookItemsMarkingHelper.SetCRMIdMark(comItem, outlookItem.EntryID, false);
 			_comHelper.InvokeMethodSave(comItem);
 			return comItem;
 		}
@@ -195,7 +195,7 @@ namespace ElveRen.OutlookOriented
 				}
 				try
 				{
-					OutlookItemsMarkingHelper.SetCRMIdMark(existedComItem, outlookItem.EntryID);
+					OutlookItemsMarkingHelper.SetCRMIdMark(existedComItem, outlookItem.EntryID, false);
 					// Properties are written only when some value differs, but categories, user
 					// marks and Save always run.
 					if (!ChangesHelper.Compare(existedComItem, outlookItem, properties))
@@ -209,7 +209,7 @@ namespace ElveRen.OutlookOriented
 						}
 					}
 					CategorizingHelper.Categorize(existedComItem, module);
-					OutlookItemsMarkingHelper.SetCrmUserMarks(existedComItem, _crmUserSession);
+					OutlookItemsMarkingHelper.SetCrmUserMarks(existedComItem, _crmUserSession, false);
 					_comHelper.InvokeMethodSave(existedComItem);
 					return existedComItem;
 				}

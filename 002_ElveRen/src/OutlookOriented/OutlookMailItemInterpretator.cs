@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.InteropServices;
+using ElveRen.LocalStore;
 using ElveRen.MailSync;
 using ElveRen.Properties;
 using Microsoft.Office.Interop.Outlook;
@@ -133,7 +134,7 @@ namespace ElveRen.OutlookOriented
 			{
 				if (Settings.Default.SyncSentEmailsAfterLastSync)
 				{
-					lastSync = _crmUserSession.Preferences.Get(new DateTime());
+					lastSync = _crmUserSession.Preferences.Get(PublicPreferencesKeys.LastSentItemsSynchronizationAt, new DateTime());
 				}
 				return RestrictBySentOn(rootFolder, lastSync);
 			}
@@ -160,7 +161,7 @@ namespace ElveRen.OutlookOriented
 			finally
 			{
 				if (restrictedItems != null)
-					Marshal.ReleaseComObject(restrictedItems);
+					CleaningUtil.Clear(restrictedItems, "restricted items");
 			}
 		}
 
@@ -168,7 +169,7 @@ namespace ElveRen.OutlookOriented
 		{
 			foreach (var mapiFolder in _folders)
 			{
-				Marshal.ReleaseComObject(mapiFolder);
+				CleaningUtil.Clear(mapiFolder, "folder");
 			}
 		}
 	}

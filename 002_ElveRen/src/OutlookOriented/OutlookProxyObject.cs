@@ -4,7 +4,7 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using ElveRen.MailSync;
-using ElveRen.ModuleHandling;
+using ElveRen.Forms;
 using ElveRen.Synchronization;
 using ElveRen.SynchronizationModule;
 using MailItem = Microsoft.Office.Interop.Outlook.MailItem;
@@ -18,10 +18,7 @@ using Items = Microsoft.Office.Interop.Outlook.Items;
 using MAPIFolder = Microsoft.Office.Interop.Outlook.MAPIFolder;
 using SolmeDor.Configs;
 using SyriBex.Services;
-using MiroRenHQ.Core.Services.Messages.Synchronization;
 using Microsoft.Office.Interop.Outlook;
-using SuiteCRMClient.Email;
-using MiroRenCrmContracts.ConfigurationContracts;
 using VelteNor.Services;
 using FolderAddEventHandler = Microsoft.Office.Interop.Outlook.FoldersEvents_FolderAddEventHandler;
 using Exception = System.Exception;
@@ -386,7 +383,7 @@ namespace ElveRen.OutlookOriented
 					foreach (var folder in OutlookFoldersList)
 					{
 						Logger.Message<OutlookProxyObject>(" - release folder " + folder.Name);
-						Marshal.ReleaseComObject(folder);
+						CleaningUtil.Clear(folder, "folder");
 					}
 				}
 

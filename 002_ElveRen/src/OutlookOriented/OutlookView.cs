@@ -486,7 +486,7 @@ namespace ElveRen.OutlookOriented
                     {
                         try
                         {
-                            Marshal.ReleaseComObject(keyValuePair.Value);
+                            CleaningUtil.Clear(keyValuePair.Value, "button");
                         }
                         catch (Exception ex)
                         {

@@ -69,7 +69,7 @@ namespace ElveRen.Synchronization
                     {
                         // The mark stores the CRM-side modification time as a MySQL-style date
                         // string.
-                        OutlookItemsMarkingHelper.SetLastModificationTimeMark(res, DateHelper.ToMySqlDateString(outlookItem.LastModificationTime));
+                        OutlookItemsMarkingHelper.SetLastModificationTimeMark(res, DateHelper.ToMySqlDateString(outlookItem.LastModificationTime), true);
                     }
                     else
                     {

@@ -1,6 +1,6 @@
 using ElveRen.OutlookOriented;
 using SuiteCRMClient;
-using SuiteCRMClient.ConvertationModule;
+using static SuiteCRMClient.ConvertationModule;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -86,7 +86,7 @@ namespace ElveRen.Synchronization
                         {
                             // Marking the Outlook item with the server ID links it to the created
                             // or updated CRM record.
-                            OutlookItemsMarkingHelper.SetCRMIdMark(item, resultId);
+                            OutlookItemsMarkingHelper.SetCRMIdMark(item, resultId, true);
                         }
                     }
                 }

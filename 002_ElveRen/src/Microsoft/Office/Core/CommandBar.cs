@@ -1,4 +1,5 @@
 using System;
+using Accessibility;
 using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
