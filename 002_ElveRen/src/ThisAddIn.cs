@@ -74,10 +74,18 @@ namespace ElveRen
             ProxyObject = new OutlookProxyObject(Application, _crmProxy.CrmUserSession);
         }
 
+        /// <summary>
+        /// The mail checking loop of a disposed proxy object keeps its timer; dropping the session
+        /// it was built with keeps that loop idle.
+        /// </summary>
         private void unload()
         {
-            ProxyObject?.Dispose();
-            ProxyObject = null;
+            if (ProxyObject != null)
+            {
+                ProxyObject.Dispose();
+                ProxyObject.CrmUserSession.id = string.Empty;
+                ProxyObject = null;
+            }
         }
 
         private void keepSessionAlive()

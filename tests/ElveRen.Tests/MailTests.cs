@@ -64,6 +64,16 @@ namespace ElveRen.Tests
         }
 
         [Fact]
+        public async Task TheBackgroundCheckRunsAPassWhenTheServiceStarts()
+        {
+            MailItem unfiled = null;
+            using (await RunningAddIn.Start(_crm, "erin", "pw", app => unfiled = RunningAddIn.SendMail(app, "f@example.com", "Background " + Guid.NewGuid()), true))
+            {
+                await CrmFixture.Until(() => unfiled.Categories.Contains(EmailsCategory));
+            }
+        }
+
+        [Fact]
         public async Task MailIsNotFiledWhenAlreadyCategorisedOrLoggedOut()
         {
             var tag = Guid.NewGuid().ToString("N").Substring(0, 8);

@@ -50,7 +50,8 @@ namespace ElveRen.MailSync
             // The handler is async void from the worker's point of view, so DoWork returns at the
             // first await. Faults inside are caught and logged within recurRefresh rather than
             // surfacing through the worker.
-            _abw.DoWork += async (object a, DoWorkEventArgs d) => { await recurRefresh(ElveRen.Properties.Settings.Default.SyncSentEmails).ConfigureAwait(false); };
+            // The owner assigns the Notifier right after construction, so the loop waits for it.
+            _abw.DoWork += async (object a, DoWorkEventArgs d) => { SpinWait.SpinUntil(() => Notifier != null); await recurRefresh(ElveRen.Properties.Settings.Default.SyncSentEmails).ConfigureAwait(false); };
             // Starting the loop in the constructor means a pass can begin as soon as the service
             // exists.
             _abw.RunWorkerAsync();
