@@ -99,7 +99,7 @@ namespace ElveRen.OutlookOriented
             };
         }
 
-        private static object getSelectedItem()
+        internal static object getSelectedItem()
         {
             var selection = Globals.ThisAddIn.Application.ActiveExplorer().Selection;
             return selection.Count > 0 ? selection[1] : null;

@@ -1,0 +1,85 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Threading.Tasks;
+using System.Windows.Forms;
+using ElveRen.OutlookOriented;
+using Microsoft.Office.Interop.Outlook;
+using SuiteCRMClient;
+using SyriBex.Entities.CRM;
+using VelteNor.Forms;
+using Xunit;
+using Account = SyriBex.Entities.CRM.Account;
+
+namespace ElveRen.Tests
+{
+    [Collection("CRM")]
+    public class ArchiveTests
+    {
+        private const string EmailsCategory = "Elroren CRM Emails";
+        private readonly CrmFixture _crm;
+
+        public ArchiveTests(CrmFixture crm)
+        {
+            _crm = crm;
+        }
+
+        /// <summary>
+        /// The archive form with its messages kept instead of shown.
+        /// </summary>
+        private class ArchiveForm : frmArchive
+        {
+            public string Told { get; private set; }
+
+            protected override void ShowMessage(string text)
+            {
+                Told = text;
+            }
+        }
+
+        [Fact]
+        public async Task ArchivingFilesTheSelectedMailAgainstTheTickedRecords()
+        {
+            var tag = Guid.NewGuid().ToString("N").Substring(0, 8);
+            var proxy = await _crm.Login();
+            var contactId = (await new RecordsManager<Contact>(proxy).SetRecord(new Contact(proxy.GetUserId()) { first_name = "Ada", last_name = tag + "Archer" })).ResultString;
+            var accountId = (await new RecordsManager<Account>(proxy).SetRecord(new Account(proxy.GetUserId()) { name = tag + " Traders" })).ResultString;
+            var file = Path.Combine(Path.GetTempPath(), "offer-" + tag + ".txt");
+            File.WriteAllText(file, "the offer");
+
+            using (var outlook = await RunningAddIn.Start(_crm))
+            using (var form = new ArchiveForm())
+            {
+                MailItem mail = outlook.Folder(OlDefaultFolders.olFolderInbox).Items.Add(OlItemType.olMailItem);
+                mail.To = RunningAddIn.Account;
+                mail.Subject = "Archived " + tag;
+                mail.HTMLBody = "<p>an offer</p>";
+                mail.Attachments.Add(file);
+                mail.Save();
+                form.Controls.Find("txtSearch", true).Single().Text = tag;
+                await form.Search();
+
+                outlook.Application.ActiveExplorer().AddToSelection(mail);
+                await form.Archive();
+                Assert.NotNull(form.Told);
+                foreach (ListViewItem record in ((ListView)form.Controls.Find("lvRecords", true).Single()).Items)
+                {
+                    record.Checked = true;
+                }
+                await form.Archive();
+
+                var email = _crm.Server.Table("Emails").Select("name = 'Archived " + tag + "'").Single();
+                var related = await new clsSuiteCRMHelper(proxy).GetEntryList("Emails", "emails.id = '" + email["id"] + "'", "", 0, false, new[] { "id" },
+                    new object[] { new Dictionary<string, object> { { "name", "contacts" }, { "value", new[] { "id" } } }, new Dictionary<string, object> { { "name", "accounts" }, { "value", new[] { "id" } } } });
+                Assert.Equal(contactId, related.relationship_list[0]["contacts"].Single().id);
+                Assert.Equal(accountId, related.relationship_list[0]["accounts"].Single().id);
+                var note = _crm.Server.Table("Notes").Select("parent_id = '" + email["id"] + "'").Single();
+                Assert.Equal("the offer", Encoding.UTF8.GetString(Convert.FromBase64String(_crm.Server.AttachmentOf((string)note["id"]))));
+                Assert.Contains(EmailsCategory, mail.Categories);
+                Assert.Equal(email["id"], OutlookItemsMarkingHelper.GetCRMIdMark(mail));
+            }
+        }
+    }
+}
