@@ -7,6 +7,7 @@ using System.Threading.Tasks;
 using System.Windows.Forms;
 using ElveRen.OutlookOriented;
 using Microsoft.Office.Interop.Outlook;
+using SolmeDor.Configs;
 using SuiteCRMClient;
 using SyriBex.Entities.CRM;
 using VelteNor.Forms;
@@ -79,6 +80,44 @@ namespace ElveRen.Tests
                 Assert.Equal("the offer", Encoding.UTF8.GetString(Convert.FromBase64String(_crm.Server.AttachmentOf((string)note["id"]))));
                 Assert.Contains(EmailsCategory, mail.Categories);
                 Assert.Equal(email["id"], OutlookItemsMarkingHelper.GetCRMIdMark(mail));
+            }
+        }
+
+        [Fact]
+        public async Task RecordInfoShowsTheMarksOfAFiledMailAndSaysSoForAPlainOne()
+        {
+            var tag = Guid.NewGuid().ToString("N").Substring(0, 8);
+            using (var outlook = await RunningAddIn.Start(_crm))
+            {
+                var filed = RunningAddIn.SendMail(outlook.Application, "a@example.com", "Info " + tag);
+                await CrmFixture.Until(() => filed.Categories.Contains(EmailsCategory));
+                MailItem plain = outlook.Folder(OlDefaultFolders.olFolderDrafts).Items.Add(OlItemType.olMailItem);
+                plain.Save();
+
+                outlook.Application.ActiveExplorer().AddToSelection(filed);
+                var filedInfo = showRecordInfo();
+                outlook.Application.ActiveExplorer().ClearSelection();
+                outlook.Application.ActiveExplorer().AddToSelection(plain);
+                var plainInfo = showRecordInfo();
+
+                Assert.Contains("CRM id: " + _crm.Server.Table("Emails").Select("name = 'Info " + tag + "'").Single()["id"], filedInfo);
+                Assert.Contains("Module: Emails", filedInfo);
+                Assert.Contains("Assigned user id: " + _crm.UserId("alice"), filedInfo);
+                Assert.Contains("Assigned user name: alice", filedInfo);
+                Assert.Equal(MessagesConfig.NotEnoughInformationAboutRecord, plainInfo);
+            }
+        }
+
+        /// <summary>
+        /// Opens the record info form as the item context menu does, without waiting on it.
+        /// </summary>
+        private static string showRecordInfo()
+        {
+            using (var form = new frmRecordInfo())
+            {
+                form.Load += (s, a) => form.RecordInfoContainer = OutlookItemsInterpretator.GetCurrentRecordInfoContainer();
+                form.Show();
+                return form.Controls.Find("lblInfo", true).Single().Text;
             }
         }
     }
