@@ -118,7 +118,7 @@ namespace ElveRen.OutlookOriented
         /// </summary>
         private void cbtnRefreshSent_Click()
         {
-            ShowNotifierPanel();
+            _proxyObject.ShowNotifierPanel();
             if (!_proxyObject.MailCheckingService.IsStarted)
             {
                 // The lambda is async void, so exceptions must be caught inside it; anything

@@ -83,7 +83,7 @@ namespace VelteNor.Forms
             EmailItemAddedEventArgs saved = null;
             if (!await _proxyObject.OutlookCurrentSentMailSavingService.dowork_internal(mailItem, x => saved = x))
             {
-                ShowMessage("The mail was not archived.");
+                ShowMessage(SyriBex.MiroRenExceptions.MessagesConfig.UnableToSaveMailToCrm);
                 return;
             }
             foreach (var module in ticked.GroupBy(x => ((string)x.Tag).ToLower()))
