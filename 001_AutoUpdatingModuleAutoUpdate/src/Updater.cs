@@ -7,8 +7,8 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using Utils;
-using SolmeDor;
-using static AutoUpdatingModule.AutoUpdate.AutoUpdateHelper;
+using Configs = SolmeDor.Configs;
+using AutoUpdatingModule.AutoUpdate.AutoUpdateHelper;
 
 namespace AutoUpdatingModule.AutoUpdate
 {

@@ -1,0 +1,9 @@
+using System.Threading.Tasks;
+
+namespace AutoUpdatingModule.AutoUpdate.AutoUpdateHelper
+{
+    public interface IAutoUpdater
+    {
+        Task<UpdateDescriptor> LookUpForUpdates();
+    }
+}
