@@ -93,18 +93,20 @@ namespace AutoUpdatingModule.AutoUpdate.AutoUpdateHelper
 
         private string getUrl()
         {
-            var path = document.DocumentElement.Attributes["installerUrl"].Value.ToString();
+            var path = document.DocumentElement?.Attributes["installerUrl"]?.Value;
             return path;
         }
 
         private string getBootstrapper()
         {
-            var path = document.DocumentElement.Attributes["bootstrapperUrl"].Value.ToString();
+            var path = document.DocumentElement?.Attributes["bootstrapperUrl"]?.Value;
             return path;
         }
 
         private void LoadDocument(string xml)
         {
+            // A failed load must not leave the previous check's feed behind.
+            document.RemoveAll();
             HttpWebRequest request = (HttpWebRequest)WebRequest.Create(xml);
             // Get the response.
             HttpWebResponse response = (HttpWebResponse)request.GetResponse();
