@@ -73,6 +73,8 @@ namespace AutoUpdatingModule.AutoUpdate
 
                     downloadingStatus = Configs.MessagesConfig.InstallerDownloading;
                     downloadOneFile(InstallerUrl, ConstFile.INSTALLERPATH);
+                    if (clientWorkAreCancelled)
+                        return;
                                         
                     downloadingStatus = Configs.MessagesConfig.BootstrapperDownloading;
                     downloadOneFile(BootstrapperUrl, ConstFile.BOOTSTRAPPERPATH);
