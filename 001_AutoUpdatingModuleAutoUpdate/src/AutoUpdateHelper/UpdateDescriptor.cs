@@ -25,6 +25,11 @@ namespace AutoUpdatingModule.AutoUpdate.AutoUpdateHelper
             get { return _version; }
         }
 
+        public bool HasConflicts
+        {
+            get { return _conflicts.Count > 0; }
+        }
+
         public void AskForUpdate(Updater updater, IWin32Window window)
         {
             if (_conflicts.Count > 0)
