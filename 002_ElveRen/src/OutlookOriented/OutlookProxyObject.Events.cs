@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using AutoUpdatingModule.AutoUpdate.AutoUpdateHelper;
 using Microsoft.Office.Interop.Outlook;
 using Application = Microsoft.Office.Interop.Outlook.Application;
 
@@ -14,6 +15,8 @@ namespace ElveRen.OutlookOriented
         private Microsoft.Office.Tools.CustomTaskPane _customTaskPane;
         private readonly List<Items> _sentItemsWithEvents = new List<Items>();
         private Folders _contactsFolders;
+
+        public IAutoUpdater UpdatesChecker { get; } = new UpdatesChecker();
 
 
         private void RegisterMapiEvents(Application application)
