@@ -51,7 +51,7 @@ namespace ElveRen.Tests
                         context.Response.Close();
                     }
                 });
-                Properties.Settings.Default.UpdateUrl = Url;
+                Properties.Settings.Default["UpdateUrl"] = Url;
             }
 
             public string Feed(string hash)
