@@ -13,8 +13,9 @@ namespace ElveRen.Tests
 {
     /// <summary>
     /// The CRM stand-in, started in-process once for the tests of the "CRM" collection, with alice
-    /// (every right), bob (Contacts only), carol (no rights), and erin, frank, gina and hugo (every
-    /// right) for tests that need a user of their own.
+    /// (every right), bob (Contacts only), carol (no rights), erin, frank, gina and hugo (every
+    /// right) for tests that need a user of their own, and ivan (every right) for the module
+    /// synchronisation.
     /// </summary>
     public class CrmFixture : IDisposable
     {
@@ -27,7 +28,7 @@ namespace ElveRen.Tests
             listener.Start();
             var port = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
-            Server = new CrmServer(port, new[] { "alice:secret", "bob:pw:Contacts", "carol:pw:", "erin:pw", "frank:pw", "gina:pw", "hugo:pw" });
+            Server = new CrmServer(port, new[] { "alice:secret", "bob:pw:Contacts", "carol:pw:", "erin:pw", "frank:pw", "gina:pw", "hugo:pw", "ivan:pw" });
             Server.Start();
         }
 

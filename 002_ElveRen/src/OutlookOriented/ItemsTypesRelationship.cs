@@ -46,16 +46,16 @@ namespace ElveRen.OutlookOriented
             FoldersGetters = new Dictionary<Type, Func<Outlook.MAPIFolder>>();
                   // Folder getters are held as delegates so each folder is looked up when needed,
                   // not when this class is initialised.
-                  FoldersGetters.Add(typeof(OutlookAppointment), MAPIProxy.Instance.MeetingsFolder);
-                  FoldersGetters.Add(typeof(OutlookCall), MAPIProxy.Instance.CallsFolder);
-                  FoldersGetters.Add(typeof(OutlookContact), MAPIProxy.Instance.ContactsFolder);
-                  FoldersGetters.Add(typeof(OutlookTask), MAPIProxy.Instance.TasksFolder);
-                  FoldersGetters.Add(typeof(OutlookNote), MAPIProxy.Instance.NotesFolder);
+                  FoldersGetters.Add(typeof(OutlookAppointment), () => MAPIProxy.Instance.MeetingsFolder());
+                  FoldersGetters.Add(typeof(OutlookCall), () => MAPIProxy.Instance.CallsFolder());
+                  FoldersGetters.Add(typeof(OutlookContact), () => MAPIProxy.Instance.ContactsFolder());
+                  FoldersGetters.Add(typeof(OutlookTask), () => MAPIProxy.Instance.TasksFolder());
+                  FoldersGetters.Add(typeof(OutlookNote), () => MAPIProxy.Instance.NotesFolder());
                   // E-mail uses the default sent items folder.
-                  FoldersGetters.Add(typeof(OutlookEmail), MAPIProxy.Instance.DefaultSentEmailFolder);
-                  FoldersGetters.Add(typeof(OutlookLead),  MAPIProxy.Instance.LeadsFolder);
-                  FoldersGetters.Add(typeof(OutlookTarget), MAPIProxy.Instance.TargetsFolder);
-                  FoldersGetters.Add(typeof(OutlookAccount), MAPIProxy.Instance.AccountsFolder);
+                  FoldersGetters.Add(typeof(OutlookEmail), () => MAPIProxy.Instance.DefaultSentEmailFolder());
+                  FoldersGetters.Add(typeof(OutlookLead), () => MAPIProxy.Instance.LeadsFolder());
+                  FoldersGetters.Add(typeof(OutlookTarget), () => MAPIProxy.Instance.TargetsFolder());
+                  FoldersGetters.Add(typeof(OutlookAccount), () => MAPIProxy.Instance.AccountsFolder());
             
             // Only types listed here can be mapped from CRM to Outlook; notes and e-mails have no
             // CRM counterpart.

@@ -1,0 +1,132 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using ElveRen.OutlookOriented;
+using ElveRen.Synchronization;
+using ElveRen.SynchronizationModule;
+using Microsoft.Office.Interop.Outlook;
+using SuiteCRMClient;
+using SyriBex.Entities.CRM;
+using SyriBex.Strategies;
+using SyriBex.SynchronizationDirections;
+using SyriBex.SynchronizationRanges;
+using Utils;
+using Xunit;
+
+namespace ElveRen.Tests
+{
+    [Collection("CRM")]
+    public class SyncTests
+    {
+        private readonly CrmFixture _crm;
+
+        public SyncTests(CrmFixture crm)
+        {
+            _crm = crm;
+        }
+
+        [Fact]
+        public async Task CrmContactsComeToOutlookAndALaterChangeUpdatesTheSameItem()
+        {
+            var tag = Guid.NewGuid().ToString("N").Substring(0, 8);
+            var proxy = await _crm.Login("ivan", "pw");
+            var records = new RecordsManager<Contact>(proxy);
+            var contact = new Contact(proxy.GetUserId()) { first_name = "Ann", last_name = "Lee " + tag, title = "Buyer", email1 = "ann" + tag + "@example.com", phone_work = "5551234567", description = "met at the fair" };
+            contact.id = (await records.SetRecord(contact)).ResultString;
+
+            using (var outlook = await RunningAddIn.Start(_crm, "ivan", "pw"))
+            {
+                var session = outlook.AddIn.ProxyObject.CrmUserSession;
+                Func<Task> sync = () => new ServiceProcessingUnitBuilder(session, outlook.AddIn.ProxyObject.HostItemUpdatingService)
+                    .CreateContactsProcessingUnit(new FullSynchronizationSetting(), new List<ISynchronizationDirection> { new CrmToOutlookDirection(session) }).Process();
+                var folder = outlook.Folder(OlDefaultFolders.olFolderContacts, "Elroren CRM Contacts");
+                await sync();
+
+                ContactItem item = folder.Items.OfType<ContactItem>().Single(x => x.LastName == "Lee " + tag);
+                Assert.Equal("Ann", item.FirstName);
+                Assert.Equal("Buyer", item.JobTitle);
+                Assert.Equal("ann" + tag + "@example.com", item.Email1Address);
+                Assert.Equal("(555) 123-4567", item.BusinessTelephoneNumber);
+                Assert.Equal("met at the fair", item.Body);
+                Assert.Equal(contact.id, OutlookItemsMarkingHelper.GetCRMIdMark(item));
+                Assert.Equal("Elroren CRM Contacts", item.Categories);
+
+                contact.title = "Head of buying";
+                contact.date_modified = DateTime.UtcNow.AddMinutes(1).ToMySqlDateString();
+                await records.SetRecord(contact);
+                await sync();
+
+                Assert.Equal("Head of buying", folder.Items.OfType<ContactItem>().Single(x => x.LastName == "Lee " + tag).JobTitle);
+            }
+        }
+
+        [Fact]
+        public async Task HeldCallsComeToTheCalendarWhenTheFilterAsksForThem()
+        {
+            var tag = Guid.NewGuid().ToString("N").Substring(0, 8);
+            var proxy = await _crm.Login("ivan", "pw");
+            var records = new RecordsManager<Call>(proxy);
+            var heldId = (await records.SetRecord(new Call(proxy.GetUserId()) { name = "Held " + tag, status = "Held", date_start = "2024-03-01 10:00:00", duration_minutes = "25", description = "agreed terms" })).ResultString;
+            await records.SetRecord(new Call(proxy.GetUserId()) { name = "Planned " + tag, status = "Planned", date_start = "2024-03-02 10:00:00", duration_minutes = "15" });
+            var held = new List<SyncFilterParameter> { new SyncFilterParameter { Parameter = "status", Type = typeof(Call), Values = new List<string> { "Held" } } };
+
+            using (var outlook = await RunningAddIn.Start(_crm, "ivan", "pw"))
+            {
+                var session = outlook.AddIn.ProxyObject.CrmUserSession;
+                await new ServiceProcessingUnitBuilder(session, outlook.AddIn.ProxyObject.HostItemUpdatingService)
+                    .CreateCallsProcessingUnit(new FullSynchronizationSetting(), new List<ISynchronizationDirection> { new CrmToOutlookDirection(session) }, () => held).Process();
+
+                var calls = outlook.Folder(OlDefaultFolders.olFolderCalendar).Items.OfType<AppointmentItem>().Where(x => x.Subject.EndsWith(tag)).ToList();
+                var call = Assert.Single(calls);
+                Assert.Equal("Held " + tag, call.Subject);
+                Assert.Equal(new DateTime(2024, 3, 1, 10, 0, 0), call.Start);
+                Assert.Equal(25, call.Duration);
+                Assert.Equal("agreed terms", call.Body);
+                Assert.Equal(heldId, OutlookItemsMarkingHelper.GetCRMIdMark(call));
+                Assert.Equal("Elroren CRM Calls", call.Categories);
+            }
+        }
+
+        [Fact]
+        public async Task NewAndChangedOutlookTasksGoToTheCrm()
+        {
+            var tag = Guid.NewGuid().ToString("N").Substring(0, 8);
+            var proxy = await _crm.Login("ivan", "pw");
+            var changedId = (await new RecordsManager<CrmTask>(proxy).SetRecord(new CrmTask(proxy.GetUserId()) { name = "Changed " + tag, status = "Not Started", priority = "Low", date_start = "2024-03-01 09:00:00", date_due = "2024-03-04 17:00:00" })).ResultString;
+
+            using (var outlook = await RunningAddIn.Start(_crm, "ivan", "pw"))
+            {
+                var session = outlook.AddIn.ProxyObject.CrmUserSession;
+                var builder = new ServiceProcessingUnitBuilder(session, outlook.AddIn.ProxyObject.HostItemUpdatingService);
+                var folder = outlook.Folder(OlDefaultFolders.olFolderTasks, "Elroren CRM Tasks");
+                await builder.CreateTasksProcessingUnit(new FullSynchronizationSetting(), new List<ISynchronizationDirection> { new CrmToOutlookDirection(session) }, () => new List<SyncFilterParameter>()).Process();
+                await Task.Delay(1000);
+                TaskItem changed = folder.Items.OfType<TaskItem>().Single(x => x.Subject == "Changed " + tag);
+                changed.Status = OlTaskStatus.olTaskComplete;
+                changed.Save();
+                TaskItem created = folder.Items.Add(OlItemType.olTaskItem);
+                created.Subject = "New " + tag;
+                created.Importance = OlImportance.olImportanceHigh;
+                created.StartDate = new DateTime(2024, 3, 5, 9, 0, 0);
+                created.DueDate = new DateTime(2024, 3, 8, 17, 0, 0);
+                created.Body = "call the supplier";
+                created.Save();
+
+                await builder.CreateTasksProcessingUnit(new FullSynchronizationSetting(), new List<ISynchronizationDirection> { new OutlookToCrmDirection(session) }, () => new List<SyncFilterParameter>()).Process();
+
+                var tasks = _crm.Server.Table("Tasks");
+                Assert.Equal("Completed", tasks.Select("id = '" + changedId + "'").Single()["status"]);
+                Assert.Single(tasks.Select("name = 'Changed " + tag + "'"));
+                var row = tasks.Select("name = 'New " + tag + "'").Single();
+                Assert.Equal("High", row["priority"]);
+                Assert.Equal("Not Started", row["status"]);
+                Assert.Equal("2024-03-05 09:00:00", row["date_start"]);
+                Assert.Equal("2024-03-08 17:00:00", row["date_due"]);
+                Assert.Equal("call the supplier", row["description"]);
+                Assert.Equal(proxy.GetUserId(), row["assigned_user_id"]);
+                Assert.Equal(row["id"], OutlookItemsMarkingHelper.GetCRMIdMark(created));
+            }
+        }
+    }
+}
