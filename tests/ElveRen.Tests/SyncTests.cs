@@ -62,6 +62,32 @@ namespace ElveRen.Tests
         }
 
         [Fact]
+        public async Task AnOutlookContactWithoutCrmIdIsMatchedByNameAndEmailNotCopied()
+        {
+            var tag = Guid.NewGuid().ToString("N").Substring(0, 8);
+            var proxy = await _crm.Login("ivan", "pw");
+            using (var outlook = await RunningAddIn.Start(_crm, "ivan", "pw"))
+            {
+                var folder = outlook.Folder(OlDefaultFolders.olFolderContacts, "Elroren CRM Contacts");
+                ContactItem own = folder.Items.Add(OlItemType.olContactItem);
+                own.FirstName = "Bo";
+                own.LastName = "Ray " + tag;
+                own.Email1Address = "bo" + tag + "@example.com";
+                own.Save();
+                await Task.Delay(1000);
+                var id = (await new RecordsManager<Contact>(proxy).SetRecord(new Contact(proxy.GetUserId()) { first_name = "Bo", last_name = "Ray " + tag, email1 = "bo" + tag + "@example.com", title = "Engineer" })).ResultString;
+
+                var session = outlook.AddIn.ProxyObject.CrmUserSession;
+                await new ServiceProcessingUnitBuilder(session, outlook.AddIn.ProxyObject.HostItemUpdatingService)
+                    .CreateContactsProcessingUnit(new FullSynchronizationSetting(), new List<ISynchronizationDirection> { new CrmToOutlookDirection(session) }).Process();
+
+                Assert.Same(own, Assert.Single(folder.Items.OfType<ContactItem>(), x => x.LastName == "Ray " + tag));
+                Assert.Equal("Engineer", own.JobTitle);
+                Assert.Equal(id, OutlookItemsMarkingHelper.GetCRMIdMark(own));
+            }
+        }
+
+        [Fact]
         public async Task HeldCallsComeToTheCalendarWhenTheFilterAsksForThem()
         {
             var tag = Guid.NewGuid().ToString("N").Substring(0, 8);

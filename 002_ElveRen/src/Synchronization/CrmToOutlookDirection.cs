@@ -42,13 +42,14 @@ namespace ElveRen.Synchronization
             // Reset per run because the same instance may be reused; the counter feeds progress
             // reporting.
             doneIndex = 0;
-            // Built before the parallel loop so workers look up existing COM items by EntryID
-            // instead of fetching them concurrently.
-            Dictionary<string, TCom> comContainers = getComContainers<TCom, TOutlook>(outlookItems);
 
             var merger = new MergingHelper<TOutlook, TCrm>(_crmUserSession);
             Logger.Message<CrmToOutlookDirection>("CrmToOutlookDirection merging started for " + strategy.Module);
             var resultItems = merger.MergeOut(outlookItems, crmItems, strategy, setting, filters);
+            // Built after the merge, which gives the items matched by comparison rules their CRM id,
+            // and before the parallel loop so workers look up existing COM items by EntryID
+            // instead of fetching them concurrently.
+            Dictionary<string, TCom> comContainers = getComContainers<TCom, TOutlook>(outlookItems);
             Logger.Message<CrmToOutlookDirection>("CrmToOutlookDirection merging is done, result items count: " + resultItems.Count);
             var folder = ItemsTypesRelationship.FoldersGetters[typeof(TOutlook)]();
             totalIndex = resultItems.Count;
