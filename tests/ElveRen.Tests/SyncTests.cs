@@ -8,10 +8,12 @@ using ElveRen.SynchronizationModule;
 using Microsoft.Office.Interop.Outlook;
 using SuiteCRMClient;
 using SyriBex.Entities.CRM;
+using SyriBex.Entities.OUTLOOK;
 using SyriBex.Strategies;
 using SyriBex.SynchronizationDirections;
 using SyriBex.SynchronizationRanges;
 using Utils;
+using VelteNor.SynchronizationModule;
 using Xunit;
 
 namespace ElveRen.Tests
@@ -153,6 +155,59 @@ namespace ElveRen.Tests
                 Assert.Equal(proxy.GetUserId(), row["assigned_user_id"]);
                 Assert.Equal(row["id"], OutlookItemsMarkingHelper.GetCRMIdMark(created));
             }
+        }
+    }
+
+    public class MergingRulesTests
+    {
+        private readonly CRMUsersession _session = new CRMProxy().CrmUserSession;
+
+        [Fact]
+        public void ItemsWithoutCommonIdAreCopiesWhenEveryRuleFieldAgrees()
+        {
+            var strategy = SynchronizationStrategyBuilder.GetContactSynchronizationStrategy();
+            var crm = new Contact("u") { id = "c1", first_name = "Ann", last_name = "O'Neil", email1 = "ann@example.com", title = "Buyer" };
+            var outlook = new OutlookContact(null) { EntryID = "", FirstName = "Ann", LastName = "ONeil", Email1Address = "ann@example.com", JobTitle = "Head of buying" };
+
+            Assert.True(MergingHelper<OutlookContact, Contact>.isCopies(outlook, crm, strategy));
+            outlook.Email1Address = "ann@example.org";
+            Assert.False(MergingHelper<OutlookContact, Contact>.isCopies(outlook, crm, strategy));
+            outlook.EntryID = "c1";
+            Assert.True(MergingHelper<OutlookContact, Contact>.isCopies(outlook, crm, strategy));
+        }
+
+        [Fact]
+        public void AnOutlookChangeCountsAsNewerOnlyFromTheNextSecond()
+        {
+            var merger = new MergingHelper<OutlookContact, Contact>(_session);
+            var strategy = SynchronizationStrategyBuilder.GetContactSynchronizationStrategy();
+            var crm = new List<Contact> { new Contact("u") { id = "c1", first_name = "Ann", last_name = "Lee", date_modified = "2024-03-01 10:00:05" } };
+            var outlook = new OutlookContact(null) { EntryID = "c1", FirstName = "Ann", LastName = "Lee", JobTitle = "Buyer", LastModificationTime = new DateTime(2024, 3, 1, 10, 0, 5, 900) };
+
+            Assert.Empty(merger.MergeIn(new List<OutlookContact> { outlook }, crm, strategy, new FullSynchronizationSetting()));
+            outlook.LastModificationTime = new DateTime(2024, 3, 1, 10, 0, 6);
+            var sent = Assert.Single(merger.MergeIn(new List<OutlookContact> { outlook }, crm, strategy, new FullSynchronizationSetting()));
+            Assert.Equal("c1", sent.id);
+            Assert.Equal("Buyer", sent.title);
+        }
+
+        [Fact]
+        public void FilterValuesAreOredAndFiltersAnded()
+        {
+            Func<string, string, string, Call> call = (id, status, direction) => new Call("u") { id = id, status = status, direction = direction, date_start = "2024-03-01 10:00:00", date_modified = "2024-03-01 10:00:00" };
+            var calls = new List<Call> { call("a", "Held", "Inbound"), call("b", "Held", "Outbound"), call("c", "Planned", "Inbound"), call("d", "Not Held", "Inbound") };
+            var filters = new List<SyncFilterParameter>
+            {
+                new SyncFilterParameter { Parameter = "status", Type = typeof(Call), Values = { "Held", "Not Held" } },
+                new SyncFilterParameter { Parameter = "direction", Type = typeof(Call), Values = { "Inbound" } },
+                new SyncFilterParameter { Parameter = "direction", Type = typeof(Call) },
+                new SyncFilterParameter { Parameter = "status", Type = typeof(Appointment), Values = { "Planned" } }
+            };
+
+            var result = new MergingHelper<OutlookCall, Call>(_session).MergeOut(new List<OutlookCall>(), calls,
+                SynchronizationStrategyBuilder.GetCallsSynchronizationStrategy(), new FullSynchronizationSetting(), filters);
+
+            Assert.Equal(new[] { "a", "d" }, result.Select(x => x.EntryID).OrderBy(x => x));
         }
     }
 }
