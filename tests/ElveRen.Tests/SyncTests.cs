@@ -117,7 +117,7 @@ namespace ElveRen.Tests
         }
 
         [Fact]
-        public async Task NewAndChangedOutlookTasksGoToTheCrm()
+        public async Task NewAndChangedOutlookItemsGoToTheCrm()
         {
             var tag = Guid.NewGuid().ToString("N").Substring(0, 8);
             var proxy = await _crm.Login("ivan", "pw");
@@ -140,8 +140,15 @@ namespace ElveRen.Tests
                 created.DueDate = new DateTime(2024, 3, 8, 17, 0, 0);
                 created.Body = "call the supplier";
                 created.Save();
+                AppointmentItem meeting = outlook.Folder(OlDefaultFolders.olFolderCalendar).Items.Add(OlItemType.olAppointmentItem);
+                meeting.Subject = "Review " + tag;
+                meeting.Start = new DateTime(2024, 3, 6, 14, 0, 0);
+                meeting.End = new DateTime(2024, 3, 6, 15, 30, 0);
+                meeting.Location = "Room 4";
+                meeting.Save();
 
                 await builder.CreateTasksProcessingUnit(new FullSynchronizationSetting(), new List<ISynchronizationDirection> { new OutlookToCrmDirection(session) }, () => new List<SyncFilterParameter>()).Process();
+                await builder.CreateMeetingProcessingUnit(new FullSynchronizationSetting(), new List<ISynchronizationDirection> { new OutlookToCrmDirection(session) }, () => new List<SyncFilterParameter>()).Process();
 
                 var tasks = _crm.Server.Table("Tasks");
                 Assert.Equal("Completed", tasks.Select("id = '" + changedId + "'").Single()["status"]);
@@ -154,6 +161,11 @@ namespace ElveRen.Tests
                 Assert.Equal("call the supplier", row["description"]);
                 Assert.Equal(proxy.GetUserId(), row["assigned_user_id"]);
                 Assert.Equal(row["id"], OutlookItemsMarkingHelper.GetCRMIdMark(created));
+                var review = _crm.Server.Table("Meetings").Select("name = 'Review " + tag + "'").Single();
+                Assert.Equal("2024-03-06 14:00:00", review["date_start"]);
+                Assert.Equal("2024-03-06 15:30:00", review["date_end"]);
+                Assert.Equal("Room 4", review["location"]);
+                Assert.Equal(review["id"], OutlookItemsMarkingHelper.GetCRMIdMark(meeting));
             }
         }
     }

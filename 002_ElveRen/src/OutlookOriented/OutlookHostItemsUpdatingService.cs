@@ -211,6 +211,9 @@ namespace ElveRen.OutlookOriented
 					CategorizingHelper.Categorize(existedComItem, module);
 					OutlookItemsMarkingHelper.SetCrmUserMarks(existedComItem, _crmUserSession, false);
 					_comHelper.InvokeMethodSave(existedComItem);
+					// Only the calendar's ItemAdd clears the flag; an add to another folder would
+					// leave it set for the user's next meeting.
+					_outlookProxyObject.ItemAdding = false;
 					return existedComItem;
 				}
 				catch (Exception ex)
