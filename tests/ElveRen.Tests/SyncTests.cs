@@ -13,6 +13,7 @@ using SyriBex.Strategies;
 using SyriBex.SynchronizationDirections;
 using SyriBex.SynchronizationRanges;
 using Utils;
+using VelteNor.Synchronization;
 using VelteNor.SynchronizationModule;
 using Xunit;
 
@@ -166,6 +167,53 @@ namespace ElveRen.Tests
                 Assert.Equal("2024-03-06 15:30:00", review["date_end"]);
                 Assert.Equal("Room 4", review["location"]);
                 Assert.Equal(review["id"], OutlookItemsMarkingHelper.GetCRMIdMark(meeting));
+            }
+        }
+
+        /// <summary>
+        /// The synchronisation form with its messages kept instead of shown.
+        /// </summary>
+        private class SyncForm : SynchronizationForm
+        {
+            public SyncForm(CRMProxy crmProxy) : base(crmProxy)
+            {
+            }
+
+            public string Told { get; private set; }
+
+            public void Choose(params string[] modules)
+            {
+                foreach (var box in Controls.OfType<System.Windows.Forms.CheckBox>().Where(x => x.Name != "chkCrmToOutlook" && x.Name != "chkOutlookToCrm"))
+                {
+                    box.Checked = modules.Contains(box.Name);
+                }
+            }
+
+            protected override void ShowMessage(string text)
+            {
+                Told = text;
+            }
+        }
+
+        [Fact]
+        public async Task TheFormSkipsAModuleTheUserHasNoRightsToAndSaysSo()
+        {
+            var tag = Guid.NewGuid().ToString("N").Substring(0, 8);
+            var proxy = await _crm.Login("bob", "pw");
+            await new RecordsManager<Note>(proxy).SetRecord(new Note(proxy.GetUserId()) { name = "Note " + tag, description = "kept in the CRM" });
+            await new RecordsManager<Contact>(proxy).SetRecord(new Contact(proxy.GetUserId()) { first_name = "Cy", last_name = "Fox " + tag });
+
+            using (var outlook = await RunningAddIn.Start(_crm, "bob", "pw"))
+            {
+                var form = new SyncForm(outlook.AddIn.ProxyObject.CrmUserSession.CrmProxy);
+                form.Choose("chkNotes", "chkContacts");
+                await form.Start(outlook.AddIn.ProxyObject.HostItemUpdatingService);
+
+                Assert.Contains("Notes: skipped", form.Told);
+                Assert.Contains("Contacts: done", form.Told);
+                Assert.DoesNotContain(outlook.Folder(OlDefaultFolders.olFolderNotes).Items.OfType<NoteItem>(), x => x.Subject == "Note " + tag);
+                Assert.Contains(outlook.Folder(OlDefaultFolders.olFolderContacts, "Elroren CRM Contacts").Items.OfType<ContactItem>(), x => x.LastName == "Fox " + tag);
+                Assert.False(SynchronizationProcessStatus.SYNC_IS_IN_PROCESS);
             }
         }
     }
