@@ -148,8 +148,16 @@ namespace ElveRen.Tests
                 meeting.Location = "Room 4";
                 meeting.Save();
 
-                await builder.CreateTasksProcessingUnit(new FullSynchronizationSetting(), new List<ISynchronizationDirection> { new OutlookToCrmDirection(session) }, () => new List<SyncFilterParameter>()).Process();
-                await builder.CreateMeetingProcessingUnit(new FullSynchronizationSetting(), new List<ISynchronizationDirection> { new OutlookToCrmDirection(session) }, () => new List<SyncFilterParameter>()).Process();
+                SynchronizationProcessStatus.SYNC_IS_IN_PROCESS = true;
+                try
+                {
+                    await builder.CreateTasksProcessingUnit(new FullSynchronizationSetting(), new List<ISynchronizationDirection> { new OutlookToCrmDirection(session) }, () => new List<SyncFilterParameter>()).Process();
+                    await builder.CreateMeetingProcessingUnit(new FullSynchronizationSetting(), new List<ISynchronizationDirection> { new OutlookToCrmDirection(session) }, () => new List<SyncFilterParameter>()).Process();
+                }
+                finally
+                {
+                    SynchronizationProcessStatus.SYNC_IS_IN_PROCESS = false;
+                }
 
                 var tasks = _crm.Server.Table("Tasks");
                 Assert.Equal("Completed", tasks.Select("id = '" + changedId + "'").Single()["status"]);
@@ -162,6 +170,7 @@ namespace ElveRen.Tests
                 Assert.Equal("call the supplier", row["description"]);
                 Assert.Equal(proxy.GetUserId(), row["assigned_user_id"]);
                 Assert.Equal(row["id"], OutlookItemsMarkingHelper.GetCRMIdMark(created));
+                Assert.Equal(row["date_modified"], OutlookItemsMarkingHelper.GetLastModificationTimeMark(created));
                 var review = _crm.Server.Table("Meetings").Select("name = 'Review " + tag + "'").Single();
                 Assert.Equal("2024-03-06 14:00:00", review["date_start"]);
                 Assert.Equal("2024-03-06 15:30:00", review["date_end"]);

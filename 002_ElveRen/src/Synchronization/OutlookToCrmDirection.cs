@@ -85,8 +85,10 @@ namespace ElveRen.Synchronization
                         if (item != null)
                         {
                             // Marking the Outlook item with the server ID links it to the created
-                            // or updated CRM record.
-                            OutlookItemsMarkingHelper.SetCRMIdMark(item, resultId, true);
+                            // or updated CRM record; the time sent as its date_modified becomes its
+                            // synchronisation mark, so the next run does not send it again.
+                            OutlookItemsMarkingHelper.SetCRMIdMark(item, resultId, false);
+                            OutlookItemsMarkingHelper.SetLastModificationTimeMark(item, DateHelper.ToMySqlDateString(outlookItem.LastModificationTime), true);
                         }
                     }
                 }
