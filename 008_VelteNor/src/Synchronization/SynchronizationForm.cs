@@ -66,7 +66,8 @@ namespace VelteNor.Synchronization
 
         /// <summary>
         /// Runs the checked modules in the checked directions, then tells what was done, skipped or
-        /// failed; a failed module does not stop the others.
+        /// failed; a failed module does not stop the others. Modules with filters read their
+        /// drop-downs through the form's window, so they need the form shown.
         /// </summary>
         public async Task Start(IHostItemUpdatingService updatingService)
         {
