@@ -65,7 +65,8 @@
  *                            -> {"id": "<id>"}; an existing id updates, an unknown id creates
  *                            that row, no id creates a row with a new guid. date_modified is
  *                            set to now unless update_date_modified = "0" comes with a
- *                            date_modified value.
+ *                            date_modified value. A value "none" (a date the add-in has not
+ *                            got) is stored empty.
  *   get_module_fields        {session, module_name}
  *                            -> [{"name": "<field>", "options": ["...", ...]}, ...]
  *   set_relationship         {session, module_name, module_id, link_field_name, related_ids,
@@ -651,7 +652,8 @@ namespace CrmStandIn
                     continue;
                 }
                 EnsureColumn(table, name);
-                SetValue(row, name, values[name]);
+                // The add-in writes "none" for a date it has not got; the record keeps no date.
+                SetValue(row, name, values[name] == "none" ? "" : values[name]);
             }
             string now = DateTime.UtcNow.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
             if (create && Text(row, "date_entered").Length == 0)

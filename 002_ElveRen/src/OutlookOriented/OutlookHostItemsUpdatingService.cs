@@ -149,6 +149,7 @@ namespace ElveRen.OutlookOriented
 			OutlookItemsMarkingHelper.SetCrmUserMarks(comItem, _crmUserSession, false);
 			OutlookItemsMarkingHelper.SetCRMIdMark(comItem, outlookItem.EntryID, false);
 			_comHelper.InvokeMethodSave(comItem);
+			_outlookProxyObject.ItemAdding = false;
 			return comItem;
 		}
 
