@@ -12,23 +12,6 @@ namespace Microsoft.Office.Interop.Outlook
         }
 
         /// <summary>
-        /// One-based, or by name.
-        /// </summary>
-        public Category this[object Index]
-        {
-            get
-            {
-                var name = Index as string;
-                if (name == null)
-                    return ItemAt(Index);
-                var category = Snapshot().Find(x => string.Equals(x.Name, name, StringComparison.OrdinalIgnoreCase));
-                if (category == null)
-                    throw StandInIds.NotFound("category " + name);
-                return category;
-            }
-        }
-
-        /// <summary>
         /// Color is an OlCategoryColor (none when missing). A name already in the list throws.
         /// </summary>
         public Category Add(string Name, object Color = null, object ShortcutKey = null)
@@ -51,13 +34,10 @@ namespace Microsoft.Office.Interop.Outlook
         {
             Name = name;
             Color = color;
-            CategoryID = "{" + Guid.NewGuid().ToString().ToUpperInvariant() + "}";
         }
 
         public string Name { get; }
 
         public OlCategoryColor Color { get; set; }
-
-        public string CategoryID { get; }
     }
 }

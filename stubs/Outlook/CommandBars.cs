@@ -41,14 +41,6 @@ namespace Microsoft.Office.Core
         msoControlPopup = 10
     }
 
-    public enum MsoButtonStyle
-    {
-        msoButtonAutomatic = 0,
-        msoButtonIcon = 1,
-        msoButtonCaption = 2,
-        msoButtonIconAndCaption = 3
-    }
-
     public enum MsoCTPDockPosition
     {
         msoCTPDockPositionLeft = 0,
@@ -242,8 +234,6 @@ namespace Microsoft.Office.Core
     public class CommandBarButton : CommandBarControlBase
     {
         public event _CommandBarButtonEvents_ClickEventHandler Click;
-
-        public MsoButtonStyle Style { get; set; }
 
         public stdole.IPictureDisp Picture { get; set; }
 

@@ -132,23 +132,6 @@ namespace Microsoft.Office.Interop.Outlook
         }
 
         /// <summary>
-        /// One-based, or by folder name.
-        /// </summary>
-        public MAPIFolder this[object Index]
-        {
-            get
-            {
-                var name = Index as string;
-                if (name == null)
-                    return ItemAt(Index);
-                var folder = Snapshot().Find(x => x.Name == name);
-                if (folder == null)
-                    throw StandInIds.NotFound("folder " + name);
-                return folder;
-            }
-        }
-
-        /// <summary>
         /// Type is an OlDefaultFolders value that gives the kind of items the folder holds; when
         /// missing the folder holds the parent's kind. A name already used here throws.
         /// </summary>

@@ -56,14 +56,6 @@ namespace Microsoft.Office.Interop.Outlook
         }
 
         /// <summary>
-        /// One-based, in the current sort order.
-        /// </summary>
-        public dynamic this[object Index]
-        {
-            get { return ItemAt(Index); }
-        }
-
-        /// <summary>
         /// Deletes the item at that one-based position from its folder.
         /// </summary>
         public void Remove(int Index)

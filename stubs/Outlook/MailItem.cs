@@ -276,11 +276,6 @@ namespace Microsoft.Office.Interop.Outlook
             get { return _owner; }
         }
 
-        public Attachment this[object Index]
-        {
-            get { return ItemAt(Index); }
-        }
-
         /// <summary>
         /// Source is a file path; its bytes are read now and kept with the item.
         /// </summary>
@@ -300,11 +295,6 @@ namespace Microsoft.Office.Interop.Outlook
                 type == OlAttachmentType.olByReference ? System.IO.Path.GetFullPath(path) : "");
             AddInternal(attachment);
             return attachment;
-        }
-
-        public void Remove(int Index)
-        {
-            RemoveInternal(ItemAt(Index));
         }
     }
 
@@ -342,11 +332,6 @@ namespace Microsoft.Office.Interop.Outlook
         public void SaveAsFile(string Path)
         {
             File.WriteAllBytes(Path, _content);
-        }
-
-        public void Delete()
-        {
-            _owner.RemoveInternal(this);
         }
     }
 }

@@ -45,8 +45,6 @@ namespace Microsoft.Office.Interop.Outlook
         }
 
         public string Location { get; set; }
-
-        public bool AllDayEvent { get; set; }
     }
 
     public class ContactItem : StandInItem

@@ -164,6 +164,7 @@ namespace Microsoft.Office.Interop.Outlook
         {
             get { return ItemAt(Index); }
         }
+
     }
 
     public class Store
@@ -232,6 +233,7 @@ namespace Microsoft.Office.Interop.Outlook
         {
             get { return ItemAt(Index); }
         }
+
     }
 
     public class Account
@@ -265,11 +267,6 @@ namespace Microsoft.Office.Interop.Outlook
         {
         }
 
-        public Recipient this[object Index]
-        {
-            get { return ItemAt(Index); }
-        }
-
         /// <summary>
         /// A new To recipient.
         /// </summary>
@@ -278,11 +275,6 @@ namespace Microsoft.Office.Interop.Outlook
             var recipient = new Recipient(Name, Name, (int)OlMailRecipientType.olTo, StandInIds.New());
             AddInternal(recipient);
             return recipient;
-        }
-
-        public void Remove(int Index)
-        {
-            RemoveInternal(ItemAt(Index));
         }
     }
 

@@ -228,15 +228,6 @@ namespace Microsoft.Office.Interop.Outlook
         {
         }
 
-        public ItemProperty this[object Index]
-        {
-            get
-            {
-                var name = Index as string;
-                return name == null ? ItemAt(Index) : Find(name);
-            }
-        }
-
         /// <summary>
         /// A user property; an olText one starts as "". Adding a name that exists returns the
         /// existing property.
@@ -261,11 +252,6 @@ namespace Microsoft.Office.Interop.Outlook
         public ItemProperty Find(string Name)
         {
             return Snapshot().Find(x => x.Name == Name);
-        }
-
-        public void Remove(int Index)
-        {
-            RemoveInternal(ItemAt(Index));
         }
     }
 
