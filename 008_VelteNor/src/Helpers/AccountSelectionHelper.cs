@@ -10,8 +10,8 @@ namespace VelteNor.Helpers
 	public static class AccountSelectionHelper
 	{
 		/// <summary>
-		/// Returns the chosen account's name, or an empty string when the dialog yields no
-		/// selection; the text box receives the account's id, not its name.
+		/// Returns the chosen account's id, or an empty string when the dialog yields no
+		/// selection; the text box receives the account's name, not its id.
 		/// </summary>
 		public static string SelectAccount(List<eNameValue> accounts, TextBox accountTextBox)
 		{
@@ -24,8 +24,8 @@ namespace VelteNor.Helpers
 			var selectedAccount = frmSelectAccount.ShowWithResult();
 			if (!string.IsNullOrEmpty(selectedAccount.ResultString))
 			{
-				// The first account with a matching name wins, so duplicate names always resolve
-				// to the earliest entry's id.
+				// Each entry's name holds the account id and its value the account name; the
+				// dialog's result is the id.
 				var selectedAccountId = accounts.FirstOrDefault(x => x.name == selectedAccount.ResultString).value;
 				result = selectedAccount.ResultString;
 				accountTextBox.Text = selectedAccountId;
