@@ -7,8 +7,8 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using Utils;
-using SolmeDor;
-using static AutoUpdatingModule.AutoUpdate.AutoUpdateHelper;
+using Configs = SolmeDor.Configs;
+using AutoUpdatingModule.AutoUpdate.AutoUpdateHelper;
 
 namespace AutoUpdatingModule.AutoUpdate
 {
@@ -73,6 +73,8 @@ namespace AutoUpdatingModule.AutoUpdate
 
                     downloadingStatus = Configs.MessagesConfig.InstallerDownloading;
                     downloadOneFile(InstallerUrl, ConstFile.INSTALLERPATH);
+                    if (clientWorkAreCancelled)
+                        return;
                                         
                     downloadingStatus = Configs.MessagesConfig.BootstrapperDownloading;
                     downloadOneFile(BootstrapperUrl, ConstFile.BOOTSTRAPPERPATH);

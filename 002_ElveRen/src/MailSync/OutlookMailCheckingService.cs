@@ -1,3 +1,4 @@
+using ElveRen.LocalStore;
 using ElveRen.OutlookOriented;
 using ElveRen.Properties;
 using System;
@@ -17,8 +18,6 @@ using SyriBex.Entities.CRM;
 using System.Diagnostics;
 using SuiteCRMClient;
 using SyriBex.Entities;
-using SyriBex.Entities.CRM.ModelItems;
-using SyriBex.Entities.CRM.SugarFieldTypes;
 
 namespace ElveRen.MailSync
 {
@@ -51,7 +50,8 @@ namespace ElveRen.MailSync
             // The handler is async void from the worker's point of view, so DoWork returns at the
             // first await. Faults inside are caught and logged within recurRefresh rather than
             // surfacing through the worker.
-            _abw.DoWork += async (object a, DoWorkEventArgs d) => { await recurRefresh(ElveRen.Properties.Settings.Default.SyncSentEmails).ConfigureAwait(false); };
+            // The owner assigns the Notifier right after construction, so the loop waits for it.
+            _abw.DoWork += async (object a, DoWorkEventArgs d) => { SpinWait.SpinUntil(() => Notifier != null); await recurRefresh(ElveRen.Properties.Settings.Default.SyncSentEmails).ConfigureAwait(false); };
             // Starting the loop in the constructor means a pass can begin as soon as the service
             // exists.
             _abw.RunWorkerAsync();
@@ -343,7 +343,7 @@ namespace ElveRen.MailSync
                         Utils.ListenerCaller.Progress(reportProgress, "Success", -1);
                         // The sync mark is saved only after both directions succeed. A pass that
                         // fails or is cancelled leaves the previous mark in place.
-                        _crmUserSession.Preferences.Set(startedAt);
+                        _crmUserSession.Preferences.Set(PublicPreferencesKeys.LastSentItemsSynchronizationAt, startedAt);
                     }
                     synchronizationResult.Done = true; // if we cat here then it is all done
                 }
