@@ -56,17 +56,6 @@ namespace ElveRen.Tests
             return (T)parent.Controls.Find(name, true).Single();
         }
 
-        private static async Task<T> Until<T>(Func<T> probe) where T : class
-        {
-            for (var i = 0; i < 400; i++)
-            {
-                var value = probe();
-                if (value != null) return value;
-                await Task.Delay(25);
-            }
-            throw new TimeoutException();
-        }
-
         /// <summary>
         /// Shows the form modally as OutlookView does and plays the user once it is shown; every
         /// window the user leaves open is closed then, so no test waits on one.
@@ -144,12 +133,13 @@ namespace ElveRen.Tests
                 Find<TextBox>(form, "txtName").Text = "Orbit decays";
                 txtAccount.Text = tag;
                 Find<Button>(form, "btnSelectAccount").PerformClick();
-                var dialog = await Until(() => Application.OpenForms.OfType<frmSelectAccount>().FirstOrDefault());
+                frmSelectAccount dialog = null;
+                await CrmFixture.Until(() => (dialog = Application.OpenForms.OfType<frmSelectAccount>().FirstOrDefault()) != null);
                 var list = Find<ListBox>(dialog, "lstAccounts");
                 Assert.Equal(new[] { tag + " A", tag + " B" }, list.Items.Cast<object>().Select(list.GetItemText).OrderBy(x => x));
                 list.SelectedItem = list.Items.Cast<eNameValue>().Single(x => x.value == tag + " B");
                 Find<Button>(dialog, "btnOK").PerformClick();
-                await Until(() => txtAccount.Text == tag + " B" ? txtAccount : null);
+                await CrmFixture.Until(() => txtAccount.Text == tag + " B");
                 await form.Save();
             });
 
