@@ -17,7 +17,9 @@ namespace ElveRen
     {
         private SynchronizationContext _uiContext;
         private CRMProxy _crmProxy;
+        private clsSettings _settings;
         private SessionKeeper _sessionKeeper;
+        private OutlookView _outlookView;
 
         public ThisAddIn(Application application, CustomTaskPaneCollection customTaskPanes)
         {
@@ -32,17 +34,17 @@ namespace ElveRen
 
         /// <summary>
         /// Logs in with the saved CRM address, user name and password, if any, then builds the
-        /// mailbox side with the proxy's session. Every later login or logout rebuilds it with the
+        /// mailbox side with the proxy's session and the menu. Every later login or logout rebuilds it with the
         /// session it leaves, so the new session takes effect at once.
         /// </summary>
         public async Task Startup()
         {
             _uiContext = SynchronizationContext.Current;
-            var settings = new SettingsProvider().GetSettings();
+            _settings = new SettingsProvider().GetSettings();
             _crmProxy = new CRMProxy();
-            if (!string.IsNullOrEmpty(settings.CrmUrl))
+            if (!string.IsNullOrEmpty(_settings.CrmUrl))
             {
-                await _crmProxy.Login(settings.CrmUrl, settings.UserName, settings.Password);
+                await _crmProxy.Login(_settings.CrmUrl, _settings.UserName, _settings.Password);
             }
             keepSessionAlive();
             _crmProxy.OnLoggedIn += (sender, args) => onUiThread(() =>
@@ -72,6 +74,7 @@ namespace ElveRen
         private void build()
         {
             ProxyObject = new OutlookProxyObject(Application, _crmProxy.CrmUserSession);
+            _outlookView = new OutlookView(ProxyObject, _crmProxy, _settings);
         }
 
         /// <summary>
@@ -80,6 +83,8 @@ namespace ElveRen
         /// </summary>
         private void unload()
         {
+            _outlookView?.Dispose();
+            _outlookView = null;
             if (ProxyObject != null)
             {
                 ProxyObject.Dispose();

@@ -1,0 +1,89 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using Microsoft.Office.Core;
+using Microsoft.Office.Interop.Outlook;
+using Xunit;
+
+namespace ElveRen.Tests
+{
+    [Collection("CRM")]
+    public class MenuTests
+    {
+        private readonly CrmFixture _crm;
+
+        public MenuTests(CrmFixture crm)
+        {
+            _crm = crm;
+        }
+
+        private static List<CommandBarControl> controls(CommandBarPopup popup)
+        {
+            return ((CommandBarControlsObject)popup.Controls).OfType<CommandBarControl>().ToList();
+        }
+
+        private static List<CommandBarControl> menu(RunningAddIn outlook)
+        {
+            return controls(outlook.Application.ActiveExplorer().CommandBars.MenuBar.Controls.OfType<CommandBarPopup>().Single(x => x.Caption == "ElrorenCRM"));
+        }
+
+        private static CommandBarControl entry(List<CommandBarControl> controls, string caption)
+        {
+            return controls.Single(x => x.Caption == caption);
+        }
+
+        [Fact]
+        public async Task TheMenuIsBuiltWithTheButtonsTheUsersRightsAllow()
+        {
+            using (var outlook = await RunningAddIn.Start(_crm, "bob", "pw"))
+            {
+                var items = menu(outlook);
+                Assert.Equal(new[] { "Archive", "Synchronize", "Refresh sent mail", "Settings", "About", "Add" }, items.Select(x => x.Caption));
+                Assert.True(entry(items, "Synchronize").Enabled);
+                var add = controls((CommandBarPopup)entry(items, "Add"));
+                Assert.Equal(9, add.Count);
+                Assert.Equal(new[] { "Contact" }, add.Where(x => x.Enabled).Select(x => x.Caption));
+            }
+            using (var outlook = await RunningAddIn.Start(_crm, null))
+            {
+                var items = menu(outlook);
+                Assert.False(entry(items, "Archive").Enabled);
+                Assert.False(entry(items, "Synchronize").Enabled);
+                Assert.All(controls((CommandBarPopup)entry(items, "Add")), x => Assert.False(x.Enabled));
+            }
+        }
+
+        [Fact]
+        public async Task TheRefreshButtonStartsAPass()
+        {
+            MailItem unfiled = null;
+            using (var outlook = await RunningAddIn.Start(_crm, "erin", "pw", app => unfiled = RunningAddIn.SendMail(app, "g@example.com", "Refresh button")))
+            {
+                ((CommandBarButton)entry(menu(outlook), "Refresh sent mail")).Execute();
+
+                await CrmFixture.Until(() => unfiled.Categories.Contains("Elroren CRM Emails"));
+                Assert.True(outlook.TaskPanes.OfType<Microsoft.Office.Tools.CustomTaskPane>().Single().Visible);
+            }
+        }
+
+        [Fact]
+        public async Task TheItemContextMenuOffersArchiveAndAddOnlyForAMail()
+        {
+            using (var outlook = await RunningAddIn.Start(_crm))
+            {
+                var explorer = outlook.Application.ActiveExplorer();
+                explorer.AddToSelection(RunningAddIn.SendMail(outlook.Application, "h@example.com", "Context menu"));
+                var forMail = controls(((CommandBarObject)explorer.ShowItemContextMenu()).Controls.OfType<CommandBarPopup>().Single());
+                explorer.ClearSelection();
+                ContactItem contact = outlook.Folder(OlDefaultFolders.olFolderContacts).Items.Add(OlItemType.olContactItem);
+                contact.Save();
+                explorer.AddToSelection(contact);
+                var forContact = controls(((CommandBarObject)explorer.ShowItemContextMenu()).Controls.OfType<CommandBarPopup>().Single());
+
+                Assert.Equal(new[] { "Archive", "Add", "Record Info" }, forMail.Select(x => x.Caption));
+                Assert.Equal(new[] { "Contact", "Lead", "Target" }, controls((CommandBarPopup)entry(forMail, "Add")).Select(x => x.Caption));
+                Assert.Equal(new[] { "Record Info" }, forContact.Select(x => x.Caption));
+            }
+        }
+    }
+}
