@@ -5,6 +5,9 @@ using System.Runtime.ExceptionServices;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
+using ElveRen.OutlookOriented;
+using ContactItem = Microsoft.Office.Interop.Outlook.ContactItem;
+using OlDefaultFolders = Microsoft.Office.Interop.Outlook.OlDefaultFolders;
 using SolmeDor.Configs;
 using SuiteCRMClient;
 using SyriBex.Containers;
@@ -31,6 +34,12 @@ namespace ElveRen.Tests
             public readonly List<string> Messages = new List<string>();
             public QuietBugForm(CRMProxy proxy) : base(proxy) { }
             protected override void ShowMessage(string message) { Messages.Add(message); }
+        }
+
+        private class QuietContactForm : frmCreateContact
+        {
+            public QuietContactForm(CRMProxy proxy) : base(proxy) { }
+            protected override void ShowMessage(string message) { throw new InvalidOperationException(message); }
         }
 
         private class QuietCaseForm : frmCreateCase
@@ -115,6 +124,27 @@ namespace ElveRen.Tests
             var sent = Assert.IsType<Bug>(done.Single().Entity);
             Assert.Equal(result.ResultString, done.Single().Id);
             Assert.Equal(result.ResultString, sent.id);
+        }
+
+        [Fact]
+        public async Task AContactCreatedFromTheMailAlsoAppearsInOutlook()
+        {
+            var address = "grace" + Guid.NewGuid().ToString("N") + "@example.com";
+            using (var outlook = await RunningAddIn.Start(_crm))
+            {
+                var proxyObject = outlook.AddIn.ProxyObject;
+                var form = new QuietContactForm(proxyObject.CrmUserSession.CrmProxy);
+                form.EntitySendingDone += (sender, args) => proxyObject.HostItemUpdatingService.SetOutlookItemFromResult(args.Entity, args.Id);
+                form.EmailInfoContainer = new EmailInfoContainer { SenderName = "Grace Hopper", SenderAddress = address };
+
+                var result = ShowAndPlay(form, () => form.Save());
+
+                var contact = outlook.Folder(OlDefaultFolders.olFolderContacts, CRMFoldersNamesConfig.ElrorenContacts).Items.OfType<ContactItem>().Single(x => x.Email1Address == address);
+                Assert.Equal("Hopper", contact.LastName);
+                Assert.Equal(result.ResultString, OutlookItemsMarkingHelper.GetCRMIdMark(contact));
+                Assert.Equal(CrmCategoriesConfig.ModuleToCategory[CrmModulesConfig.Contacts.Plural], contact.Categories);
+                Assert.Equal("Hopper", _crm.Server.Table("Contacts").Select("id = '" + result.ResultString + "'").Single()["last_name"]);
+            }
         }
 
         [Fact]
