@@ -1,49 +1,13 @@
-using System.Threading.Tasks;
-using System.Windows.Forms;
 using SolmeDor.Configs;
 using SuiteCRMClient;
-using SyriBex.Containers;
 using SyriBex.Entities.CRM;
 
 namespace VelteNor.Forms.Creating
 {
-    public class frmCreateTarget : CreationForm
+    public class frmCreateTarget : PersonCreationForm<Target>
     {
-        private readonly TextBox txtFirstName;
-        private readonly TextBox txtLastName;
-        private readonly TextBox txtAccount;
-        private readonly TextBox txtPhone;
-        private readonly TextBox txtEmail;
-        private readonly TextBox txtDescription;
-
-        public frmCreateTarget(CRMProxy crmProxy) : base(crmProxy)
+        public frmCreateTarget(CRMProxy crmProxy) : base(crmProxy, MiroRenCRMContentConfig.CreateTargetTitle)
         {
-            Text = MiroRenCRMContentConfig.CreateTargetTitle;
-            txtFirstName = AddTextBox("First name", "txtFirstName");
-            txtLastName = AddTextBox("Last name", "txtLastName");
-            txtAccount = AddTextBox("Account", "txtAccount");
-            txtPhone = AddTextBox("Phone", "txtPhone");
-            txtEmail = AddTextBox("E-mail", "txtEmail");
-            txtDescription = AddDescription();
-        }
-
-        protected override void Prefill(EmailInfoContainer email)
-        {
-            PrefillPerson(email, txtFirstName, txtLastName, txtEmail);
-        }
-
-        public override Task<bool> Save()
-        {
-            var target = new Target(CrmProxy.GetUserId())
-            {
-                first_name = txtFirstName.Text,
-                last_name = txtLastName.Text,
-                account_name = txtAccount.Text,
-                phone_work = txtPhone.Text,
-                email1 = txtEmail.Text,
-                description = txtDescription.Text
-            };
-            return Send(target, target.last_name);
         }
     }
 }
