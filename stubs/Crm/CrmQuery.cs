@@ -22,15 +22,14 @@ namespace CrmStandIn
         };
 
         /// <summary>
-        /// Drops every "identifier." table prefix that stands outside string literals (and writes
-        /// SQL's != as the &lt;&gt; that DataTable.Select knows).
+        /// Drops every "identifier." table prefix that stands outside string literals.
         /// </summary>
         public static string DropPrefixes(string text)
         {
             var result = new StringBuilder();
             foreach (var part in Split(text ?? ""))
             {
-                result.Append(part.Item2 ? part.Item1 : TablePrefix.Replace(part.Item1, "").Replace("!=", "<>"));
+                result.Append(part.Item2 ? part.Item1 : TablePrefix.Replace(part.Item1, ""));
             }
             return result.ToString();
         }

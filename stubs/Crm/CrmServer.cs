@@ -317,16 +317,12 @@ namespace CrmStandIn
                     Reply(context, 404, Error("Unknown method", 20, "No service at " + path));
                     return;
                 }
-                var fields = ParseForm(context.Request.Url.Query.TrimStart('?'));
                 string body;
                 using (var reader = new StreamReader(context.Request.InputStream, Encoding.UTF8))
                 {
                     body = reader.ReadToEnd();
                 }
-                foreach (var field in ParseForm(body))
-                {
-                    fields[field.Key] = field.Value;
-                }
+                var fields = ParseForm(body);
                 string method;
                 string restData;
                 fields.TryGetValue("method", out method);
@@ -708,7 +704,7 @@ namespace CrmStandIn
             {
                 throw new CrmError("Invalid query", 40, "module_name, module_id and link_field_name are needed");
             }
-            var relatedIds = data["related_ids"] is JArray ? Strings(data["related_ids"]) : new List<string> { Str(data, "related_ids") };
+            var relatedIds = Strings(data["related_ids"]);
             int created = 0;
             foreach (var relatedId in relatedIds.Where(r => r.Length > 0))
             {
@@ -841,28 +837,17 @@ namespace CrmStandIn
             return new KeyValuePair<string, string>(name, value);
         }
 
-        /// <summary>name_value_list as [{name, value}] (or, leniently, an object keyed by name).</summary>
+        /// <summary>name_value_list as [{name, value}].</summary>
         static List<KeyValuePair<string, string>> NameValues(JToken token)
         {
             var pairs = new List<KeyValuePair<string, string>>();
-            if (token is JArray)
+            foreach (var item in (token as JArray) ?? new JArray())
             {
-                foreach (var item in (JArray)token)
+                var pair = item as JObject;
+                string name = Str(pair, "name");
+                if (name.Length > 0)
                 {
-                    var pair = item as JObject;
-                    string name = Str(pair, "name");
-                    if (name.Length > 0)
-                    {
-                        pairs.Add(Pair(name, Str(pair, "value")));
-                    }
-                }
-            }
-            else if (token is JObject)
-            {
-                foreach (var property in ((JObject)token).Properties())
-                {
-                    var inner = property.Value as JObject;
-                    pairs.Add(Pair(property.Name, inner != null ? Str(inner, "value") : Scalar(property.Value)));
+                    pairs.Add(Pair(name, Str(pair, "value")));
                 }
             }
             return pairs;
@@ -901,24 +886,7 @@ namespace CrmStandIn
 
         static List<string> Strings(JToken token)
         {
-            var list = new List<string>();
-            if (token is JArray)
-            {
-                list.AddRange(((JArray)token).Select(Scalar).Where(s => s.Length > 0));
-            }
-            else if (token is JObject)
-            {
-                list.AddRange(((JObject)token).Properties().Select(p => Scalar(p.Value)).Where(s => s.Length > 0));
-            }
-            else
-            {
-                string single = Scalar(token);
-                if (single.Length > 0)
-                {
-                    list.Add(single);
-                }
-            }
-            return list;
+            return ((token as JArray) ?? new JArray()).Select(Scalar).Where(s => s.Length > 0).ToList();
         }
     }
 }
