@@ -16,7 +16,6 @@ namespace SyriBex.Entities.CRM
         public string status { get; set; }
         public string date_start { get; set; }
         public string date_end { get; set; }
-        public string duration_hours { get; set; }
         public string duration_minutes { get; set; }
         public string description { get; set; }
     }

@@ -41,8 +41,7 @@ namespace VelteNor.Forms.Creating
                 name = txtName.Text,
                 date_start = dtpStart.Checked ? ToCrmDate(dtpStart.Value) : string.Empty,
                 date_end = ToCrmDate(dtpStart.Value.AddMinutes(minutes)),
-                duration_hours = (minutes / 60).ToString(),
-                duration_minutes = (minutes % 60).ToString(),
+                duration_minutes = minutes.ToString(),
                 direction = cmbDirection.Text,
                 status = cmbStatus.Text,
                 description = txtDescription.Text
