@@ -53,7 +53,7 @@ namespace ElveRen.Tests
         /// Runs continuations on the form's thread; Mono's WindowsFormsSynchronizationContext
         /// posts to the first thread that made one, and each test may run on another.
         /// </summary>
-        private class FormContext : SynchronizationContext
+        internal class FormContext : SynchronizationContext
         {
             private readonly Control _form;
             public FormContext(Control form) { _form = form; }

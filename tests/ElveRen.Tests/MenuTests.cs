@@ -1,7 +1,9 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.Office.Core;
+using ElveRen.Forms;
 using Microsoft.Office.Interop.Outlook;
 using Xunit;
 
@@ -63,6 +65,47 @@ namespace ElveRen.Tests
 
                 await CrmFixture.Until(() => unfiled.Categories.Contains("Elroren CRM Emails"));
                 Assert.True(outlook.TaskPanes.OfType<Microsoft.Office.Tools.CustomTaskPane>().Single().Visible);
+            }
+        }
+
+        /// <summary>
+        /// Logged out, the button opens the settings; the login typed there rebuilds the add-in,
+        /// and the refresh then runs on the rebuilt proxy object and shows its pane.
+        /// </summary>
+        [Fact]
+        public async Task ARefreshAskedForLoggedOutRunsAfterTheLoginInTheSettings()
+        {
+            MailItem unfiled = null;
+            using (var outlook = await RunningAddIn.Start(_crm, null, null, app => unfiled = RunningAddIn.SendMail(app, "k@example.com", "Refresh after login")))
+            {
+                var context = SynchronizationContext.Current;
+                System.EventHandler play = null;
+                play = async (sender, args) =>
+                {
+                    var form = System.Windows.Forms.Application.OpenForms.OfType<frmSettings>().FirstOrDefault();
+                    if (form == null) return;
+                    System.Windows.Forms.Application.Idle -= play;
+                    SynchronizationContext.SetSynchronizationContext(new CreateTests.FormContext(form));
+                    form.Controls.Find("txtUrl", true).Single().Text = _crm.Url;
+                    form.Controls.Find("txtUserName", true).Single().Text = "erin";
+                    form.Controls.Find("txtPassword", true).Single().Text = "pw";
+                    await form.Login();
+                    ((System.Windows.Forms.Button)form.Controls.Find("btnOk", true).Single()).PerformClick();
+                };
+                System.Windows.Forms.Application.Idle += play;
+                try
+                {
+                    ((CommandBarButton)entry(menu(outlook), "Refresh sent mail")).Execute();
+                }
+                finally
+                {
+                    System.Windows.Forms.Application.Idle -= play;
+                    SynchronizationContext.SetSynchronizationContext(context);
+                }
+
+                await CrmFixture.Until(() => unfiled.Categories.Contains("Elroren CRM Emails"));
+                var pane = outlook.TaskPanes.OfType<Microsoft.Office.Tools.CustomTaskPane>().Single(x => x.Visible);
+                Assert.Same(outlook.AddIn.ProxyObject.MailCheckingService.Notifier, pane.Control);
             }
         }
 

@@ -125,9 +125,12 @@ namespace ElveRen.OutlookOriented
                 // escaping would not reach RestrictLoggedInAction.
                 RestrictLoggedInAction(async () =>
                 {
+                    // A login in the settings rebuilds the add-in, so the refresh runs on its current proxy object.
+                    var proxyObject = Globals.ThisAddIn.ProxyObject;
+                    proxyObject.ShowNotifierPanel();
                     try
                     {
-                        await _proxyObject.MailCheckingService.RefreshCrmEmails()
+                        await proxyObject.MailCheckingService.RefreshCrmEmails()
                             .ConfigureAwait(false);
                     }
                     catch (ThreadAbortException)
@@ -278,7 +281,7 @@ namespace ElveRen.OutlookOriented
                 try
                 {
                     var form = createFunc();
-                    form.EntitySendingDone += (sender, args) => _proxyObject.HostItemUpdatingService.SetOutlookItemFromResult(args.Entity, args.Id);
+                    form.EntitySendingDone += (sender, args) => Globals.ThisAddIn.ProxyObject.HostItemUpdatingService.SetOutlookItemFromResult(args.Entity, args.Id);
                     form.EmailInfoContainer = OutlookItemsInterpretator.GetCurrentEmailInfoContainer();
                     form.ShowWithResult();
 
@@ -450,7 +453,7 @@ namespace ElveRen.OutlookOriented
 
         private void btnSyncClick(CommandBarButton ctrl, ref bool canceldefault)
         {
-            OpenSyncForm(_proxyObject.HostItemUpdatingService);
+            OpenSyncForm(() => Globals.ThisAddIn.ProxyObject.HostItemUpdatingService);
         }
 
         private void OpenServiceForm<T>(CommandBarButton ctrl, ref bool canceldefault) where T : Form, IServiceForm, new()
@@ -458,12 +461,15 @@ namespace ElveRen.OutlookOriented
             OpenServiceForm<T>();
         }
 
-        public void OpenSyncForm(IHostItemUpdatingService updatingService)
+        /// <summary>
+        /// The updating service is asked for after the login check, which may rebuild the add-in.
+        /// </summary>
+        public void OpenSyncForm(Func<IHostItemUpdatingService> updatingService)
         {
             RestrictLoggedInAction(() =>
             {
                 var syncForm = new SynchronizationForm(_crmProxy);
-                syncForm.Open(updatingService);
+                syncForm.Open(updatingService());
             });
         }
 
