@@ -114,16 +114,6 @@ namespace SuiteCRMClient
                 return value;
             });
 
-            // Same first-line trim as the Body contract, applied to the note text before it is
-            // sent to the CRM.
-            BeforeCmsSendingConfig.AddContract("description", "Notes", o =>
-               {
-                   string body = (o ?? "").ToString();
-                   int substringStartIndex = body.IndexOf("\n") + "\n".Length;
-                   var value = body.Substring(substringStartIndex);
-                   return value;
-               });
-
 
             BeforeCmsSendingConfig.AddContract("phone_office", "", o =>
             {

@@ -139,9 +139,21 @@ namespace Microsoft.Office.Interop.Outlook
 
     public class NoteItem : StandInItem
     {
+        private string _text = "";
+
         public NoteItem()
             : base("IPM.StickyNote")
         {
+        }
+
+        /// <summary>
+        /// As in Outlook, a note's body starts with its subject line; what is set is the text
+        /// that follows it.
+        /// </summary>
+        public override string Body
+        {
+            get { return Subject + "\r\n" + _text; }
+            set { _text = value ?? ""; }
         }
     }
 }

@@ -1,6 +1,7 @@
 // Stand-in for the Outlook host: the one window. It draws the menu bar from the command bars the
 // add-in builds, the folder tree, the selected folder's items (whose right-click context menu
-// the add-in fills), a "New mail" action and a bottom dock for the add-in's task panes.
+// the add-in fills; a double-click opens one), "New mail" and "New item" actions and a bottom
+// dock for the add-in's task panes.
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -75,9 +76,12 @@ namespace OutlookHost
         {
             var newMail = new ToolStripMenuItem("&New mail...");
             newMail.Click += (sender, e) => writeNewMail();
+            var newItem = new ToolStripMenuItem("New &item in this folder...");
+            newItem.Click += (sender, e) => openItem(_shownFolder.Items.Add(_shownFolder.DefaultItemType));
             var exit = new ToolStripMenuItem("E&xit");
             exit.Click += (sender, e) => Close();
             _fileMenu.DropDownItems.Add(newMail);
+            _fileMenu.DropDownItems.Add(newItem);
             _fileMenu.DropDownItems.Add(new ToolStripSeparator());
             _fileMenu.DropDownItems.Add(exit);
             _menu.Items.Add(_fileMenu);
@@ -101,6 +105,7 @@ namespace OutlookHost
             _list.Columns.Add("Categories", 150);
             _list.SelectedIndexChanged += (sender, e) => selectInExplorer();
             _list.MouseUp += onListMouseUp;
+            _list.DoubleClick += (sender, e) => openItem(_list.SelectedItems.Count > 0 ? _list.SelectedItems[0].Tag : null);
 
             var split = new SplitContainer { Dock = DockStyle.Fill, FixedPanel = FixedPanel.Panel1 };
             split.Panel1.Controls.Add(_tree);
@@ -395,6 +400,32 @@ namespace OutlookHost
                 {
                     Log.Error("sending failed", ex);
                     _statusText.Text = "Sending failed: " + ex.Message;
+                }
+            }
+        }
+
+        #endregion
+
+        #region opened items
+
+        /// <summary>
+        /// Opens an item of the list, or a new one, in its window; a new item joins its folder
+        /// when saved there.
+        /// </summary>
+        private void openItem(object item)
+        {
+            var standIn = item as StandInItem;
+            if (standIn == null)
+                return;
+            using (var dialog = new ItemForm(standIn))
+            {
+                try
+                {
+                    dialog.ShowDialog(this);
+                }
+                catch (Exception ex)
+                {
+                    Log.Error("saving the item failed", ex);
                 }
             }
         }

@@ -56,6 +56,7 @@ namespace ElveRen.Tests
         {
             Assert.Equal("body", ConvertationModule.ComToOutlookConfig.GetContract("Body", "Notes")("title\nbody"));
             Assert.Equal("title\nbody", ConvertationModule.ComToOutlookConfig.GetContract("Body", "Calls")("title\nbody"));
+            Assert.Equal("line A\nline B", ConvertationModule.BeforeCmsSendingConfig.GetContract("description", "Notes")("line A\nline B"));
         }
 
         [Fact]

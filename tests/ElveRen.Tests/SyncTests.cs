@@ -179,6 +179,75 @@ namespace ElveRen.Tests
             }
         }
 
+        [Fact]
+        public async Task AMultiLineNoteChangedInOutlookReachesTheCrmWhole()
+        {
+            var tag = Guid.NewGuid().ToString("N").Substring(0, 8);
+            var proxy = await _crm.Login("ivan", "pw");
+            var id = (await new RecordsManager<Note>(proxy).SetRecord(new Note(proxy.GetUserId()) { name = "Note two " + tag, description = "line A\nline B\nline C" })).ResultString;
+
+            using (var outlook = await RunningAddIn.Start(_crm, "ivan", "pw"))
+            {
+                var session = outlook.AddIn.ProxyObject.CrmUserSession;
+                Func<ISynchronizationDirection[], Task> sync = directions => new ServiceProcessingUnitBuilder(session, outlook.AddIn.ProxyObject.HostItemUpdatingService)
+                    .CreateNotesProcessingUnit(new FullSynchronizationSetting(), directions.ToList()).Process();
+                await sync(new ISynchronizationDirection[] { new CrmToOutlookDirection(session) });
+                await Task.Delay(1000);
+                NoteItem note = outlook.Folder(OlDefaultFolders.olFolderNotes).Items.OfType<NoteItem>().Single(x => x.Subject == "Note two " + tag);
+                note.Body = "line A\nline B changed\nline C";
+                note.Save();
+
+                SynchronizationProcessStatus.SYNC_IS_IN_PROCESS = true;
+                try
+                {
+                    await sync(new ISynchronizationDirection[] { new OutlookToCrmDirection(session) });
+                    var row = _crm.Server.Table("Notes").Select("id = '" + id + "'").Single();
+                    Assert.Equal("line A\nline B changed\nline C", row["description"]);
+                    Assert.Equal("Note two " + tag, row["name"]);
+                    var modified = row["date_modified"];
+
+                    await sync(new ISynchronizationDirection[] { new CrmToOutlookDirection(session), new OutlookToCrmDirection(session) });
+                    Assert.Equal(modified, _crm.Server.Table("Notes").Select("id = '" + id + "'").Single()["date_modified"]);
+                    Assert.Single(outlook.Folder(OlDefaultFolders.olFolderNotes).Items.OfType<NoteItem>(), x => x.Subject == "Note two " + tag);
+                }
+                finally
+                {
+                    SynchronizationProcessStatus.SYNC_IS_IN_PROCESS = false;
+                }
+            }
+        }
+
+        [Fact]
+        public async Task AnItemSentByOneUserIsLeftAloneByTheNextUserOfTheMailbox()
+        {
+            var tag = Guid.NewGuid().ToString("N").Substring(0, 8);
+            using (var outlook = await RunningAddIn.Start(_crm, "ivan", "pw"))
+            {
+                ContactItem contact = outlook.Folder(OlDefaultFolders.olFolderContacts, "Elroren CRM Contacts").Items.Add(OlItemType.olContactItem);
+                contact.FirstName = "Di";
+                contact.LastName = "Moss " + tag;
+                contact.Save();
+                Func<Task> send = () => new ServiceProcessingUnitBuilder(outlook.AddIn.ProxyObject.CrmUserSession, outlook.AddIn.ProxyObject.HostItemUpdatingService)
+                    .CreateContactsProcessingUnit(new FullSynchronizationSetting(), new List<ISynchronizationDirection> { new OutlookToCrmDirection(outlook.AddIn.ProxyObject.CrmUserSession) }).Process();
+
+                SynchronizationProcessStatus.SYNC_IS_IN_PROCESS = true;
+                try
+                {
+                    await send();
+                    await outlook.AddIn.ProxyObject.CrmUserSession.CrmProxy.Login(_crm.Url, "bob", "pw");
+                    await send();
+                }
+                finally
+                {
+                    SynchronizationProcessStatus.SYNC_IS_IN_PROCESS = false;
+                }
+
+                var row = Assert.Single(_crm.Server.Table("Contacts").Select("last_name = 'Moss " + tag + "'"));
+                Assert.Equal(_crm.UserId("ivan"), row["assigned_user_id"]);
+                Assert.Equal(row["id"], OutlookItemsMarkingHelper.GetCRMIdMark(contact));
+            }
+        }
+
         /// <summary>
         /// The synchronisation form with its messages kept instead of shown.
         /// </summary>

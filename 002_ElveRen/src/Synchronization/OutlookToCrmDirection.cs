@@ -84,10 +84,12 @@ namespace ElveRen.Synchronization
                         object item = outlookItem.GetOlItem();
                         if (item != null)
                         {
-                            // Marking the Outlook item with the server ID links it to the created
-                            // or updated CRM record; the time sent as its date_modified becomes its
-                            // synchronisation mark, so the next run does not send it again.
+                            // Marking the Outlook item with the server ID and the user links it to
+                            // the created or updated CRM record and its owner; the time sent as its
+                            // date_modified becomes its synchronisation mark, so the next run does
+                            // not send it again.
                             OutlookItemsMarkingHelper.SetCRMIdMark(item, resultId, false);
+                            OutlookItemsMarkingHelper.SetCrmUserMarks(item, _crmUserSession, false);
                             OutlookItemsMarkingHelper.SetLastModificationTimeMark(item, DateHelper.ToMySqlDateString(outlookItem.LastModificationTime), true);
                         }
                     }

@@ -100,9 +100,10 @@ namespace ElveRen.SynchronizationModule
 
         private void TogglePanel()
         {
-            // Height of the opened list, at most 100 px. For example, a preferred height of 95
-            // grows a 24 px control to 119 px.
-            int h = System.Math.Min(100, this.innerListBox.PreferredHeight);
+            // Height of the opened list, at most 100 px: every item and the border (Mono's
+            // PreferredHeight counts the font's height, so the list would cut off its last item).
+            // For example, a height of 95 grows a 24 px control to 119 px.
+            int h = System.Math.Min(100, this.innerListBox.ItemHeight * this.innerListBox.Items.Count + this.innerListBox.Height - this.innerListBox.ClientSize.Height);
             if (this.innerListBox.Visible)
             {
                 
