@@ -30,14 +30,20 @@ namespace Utils
             return value.ToString(MySqlDateFormat, CultureInfo.InvariantCulture);
         }
 
+        /// <summary>
+        /// The no-date value (DateTime.MinValue, what an empty CRM date reads as) is left as it is.
+        /// </summary>
         public static DateTime LocalToUTCTime(this DateTime localTime, TimeSpan userTimeZoneOffset)
         {
-            return localTime - userTimeZoneOffset;
+            return localTime == DateTime.MinValue ? localTime : localTime - userTimeZoneOffset;
         }
 
+        /// <summary>
+        /// The no-date value is left as it is, as in LocalToUTCTime.
+        /// </summary>
         public static DateTime UTCToLocalTime(this DateTime utcTime, TimeSpan userTimeZoneOffset)
         {
-            return utcTime + userTimeZoneOffset;
+            return utcTime == DateTime.MinValue ? utcTime : utcTime + userTimeZoneOffset;
         }
 
         /// <summary>

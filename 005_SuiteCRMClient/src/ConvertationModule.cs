@@ -249,7 +249,8 @@ namespace SuiteCRMClient
 
         /// <summary>
         /// Applies the mask "(999) 000-0000" and deletes the '_' placeholders of unfilled slots.
-        /// Null or empty input gives "" and never reaches the mask.
+        /// Null or empty input gives "" and never reaches the mask; input the mask rejects is
+        /// sent as it was typed.
         /// </summary>
         private static string castPhone(object o)
         {
@@ -257,9 +258,8 @@ namespace SuiteCRMClient
             if (!string.IsNullOrEmpty(strValue))
             {
                 MaskedTextProvider _xx = new MaskedTextProvider("(999) 000-0000");
-                // The result of Set is not checked, so input the mask rejects still returns
-                // whatever display string the provider holds.
-                _xx.Set((o ?? "").ToString());
+                if (!_xx.Set((o ?? "").ToString()))
+                    return strValue;
                 return _xx.ToDisplayString().Replace("_", "");
                 
             }

@@ -84,6 +84,32 @@ namespace ElveRen.Tests
         }
 
         [Fact]
+        public async Task ArchivingAFiledMailLinksItsCrmEmailInsteadOfFilingItAgain()
+        {
+            var tag = Guid.NewGuid().ToString("N").Substring(0, 8);
+            var proxy = await _crm.Login();
+            var accountId = (await new RecordsManager<Account>(proxy).SetRecord(new Account(proxy.GetUserId()) { name = tag + " Widgets" })).ResultString;
+
+            using (var outlook = await RunningAddIn.Start(_crm))
+            using (var form = new ArchiveForm())
+            {
+                var mail = RunningAddIn.SendMail(outlook.Application, "b@example.com", "Filed " + tag);
+                await CrmFixture.Until(() => mail.Categories.Contains(EmailsCategory));
+                form.Controls.Find("txtSearch", true).Single().Text = tag;
+                await form.Search();
+                ((ListView)form.Controls.Find("lvRecords", true).Single()).Items[0].Checked = true;
+                outlook.Application.ActiveExplorer().AddToSelection(mail);
+                await form.Archive();
+
+                var email = Assert.Single(_crm.Server.Table("Emails").Select("name = 'Filed " + tag + "'"));
+                var related = await new clsSuiteCRMHelper(proxy).GetEntryList("Emails", "emails.id = '" + email["id"] + "'", "", 0, false, new[] { "id" },
+                    new object[] { new Dictionary<string, object> { { "name", "accounts" }, { "value", new[] { "id" } } } });
+                Assert.Equal(accountId, related.relationship_list[0]["accounts"].Single().id);
+                Assert.Equal(email["id"], OutlookItemsMarkingHelper.GetCRMIdMark(mail));
+            }
+        }
+
+        [Fact]
         public async Task RecordInfoShowsTheMarksOfAFiledMailAndSaysSoForAPlainOne()
         {
             var tag = Guid.NewGuid().ToString("N").Substring(0, 8);

@@ -127,10 +127,10 @@ namespace ElveRen.Tests
         }
 
         [Fact]
-        public async Task AContactCreatedFromTheMailAlsoAppearsInOutlook()
+        public async Task AContactCreatedFromTheMailAlsoAppearsInOutlookForAUserWestOfUtc()
         {
             var address = "grace" + Guid.NewGuid().ToString("N") + "@example.com";
-            using (var outlook = await RunningAddIn.Start(_crm))
+            using (var outlook = await RunningAddIn.Start(_crm, "walt", "pw"))
             {
                 var proxyObject = outlook.AddIn.ProxyObject;
                 var form = new QuietContactForm(proxyObject.CrmUserSession.CrmProxy);

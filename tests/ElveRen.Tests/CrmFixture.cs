@@ -14,8 +14,8 @@ namespace ElveRen.Tests
     /// <summary>
     /// The CRM stand-in, started in-process once for the tests of the "CRM" collection, with alice
     /// (every right), bob (Contacts only), carol (no rights), erin, frank, gina and hugo (every
-    /// right) for tests that need a user of their own, and ivan (every right) for the module
-    /// synchronisation.
+    /// right) for tests that need a user of their own, ivan (every right) for the module
+    /// synchronisation, and walt (every right) whose time zone is five hours west of UTC.
     /// </summary>
     public class CrmFixture : IDisposable
     {
@@ -28,7 +28,8 @@ namespace ElveRen.Tests
             listener.Start();
             var port = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
-            Server = new CrmServer(port, new[] { "alice:secret", "bob:pw:Contacts", "carol:pw:", "erin:pw", "frank:pw", "gina:pw", "hugo:pw", "ivan:pw" });
+            Server = new CrmServer(port, new[] { "alice:secret", "bob:pw:Contacts", "carol:pw:", "erin:pw", "frank:pw", "gina:pw", "hugo:pw", "ivan:pw", "walt:pw" });
+            Server.Table("Users").Select("user_name = 'walt'")[0]["timezone_offset"] = "-05:00:00";
             Server.Start();
         }
 

@@ -120,6 +120,7 @@ namespace ElveRen.Tests
                 Assert.Equal("client@example.com", imported.To);
                 Assert.Equal("<p>hello</p>", imported.HTMLBody);
                 Assert.Equal(emailId, OutlookItemsMarkingHelper.GetCRMIdMark(imported));
+                Assert.Equal(_crm.Server.Table("Emails").Select("id = '" + emailId + "'").Single()["date_modified"], OutlookItemsMarkingHelper.GetLastModificationTimeMark(imported));
                 Assert.Contains(EmailsCategory, imported.Categories);
                 var attachment = imported.Attachments.OfType<Attachment>().Single();
                 Assert.Equal("terms.txt", attachment.FileName);

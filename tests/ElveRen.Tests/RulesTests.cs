@@ -34,10 +34,11 @@ namespace ElveRen.Tests
         }
 
         [Fact]
-        public void PhonesAreMaskedBeforeSendingAndEmptyStaysEmpty()
+        public void PhonesAreMaskedBeforeSendingAndWhatTheMaskRejectsOrEmptyStaysAsTyped()
         {
             var contract = ConvertationModule.BeforeCmsSendingConfig.GetContract("phone_work", "Contacts");
             Assert.Equal("(555) 123-4567", contract("5551234567"));
+            Assert.Equal("+44 20 7946 0001", contract("+44 20 7946 0001"));
             Assert.Equal("", contract(null));
         }
 

@@ -33,7 +33,7 @@ namespace ElveRen.MailSync
             // Asks the CRM for each email's related notes with only id, filename and mime type,
             // which is enough to download the files as attachments.
             RelationshipParameter = new object[] { new Dictionary<string, object> { { "name", "notes" }, { "value", new[] { "id", "filename", "file_mime_type" } } } };
-            Fields = new[] { "id", "date_sent", "name", "from_addr_name", "description_html", "cc_addrs_names", "bcc_addrs_names", "to_addrs_names", };
+            Fields = new[] { "id", "date_sent", "date_modified", "name", "from_addr_name", "description_html", "cc_addrs_names", "bcc_addrs_names", "to_addrs_names", };
             // Orders CRM emails by their sent date parsed from the MySQL date string, so an email
             // with no readable date_sent fails here.
             OrderingExpression = x =>

@@ -64,7 +64,8 @@ namespace VelteNor.Forms
 
         /// <summary>
         /// Saves the selected mail as a CRM email (record, addresses, attachments), relates it to
-        /// every ticked record and marks the mail as filed.
+        /// every ticked record and marks the mail as filed. A mail already filed (it carries a CRM
+        /// id mark) is related under that id instead of being saved again.
         /// </summary>
         public async Task Archive()
         {
@@ -80,8 +81,9 @@ namespace VelteNor.Forms
                 ShowMessage("Tick the records to archive the mail to.");
                 return;
             }
-            EmailItemAddedEventArgs saved = null;
-            if (!await _proxyObject.OutlookCurrentSentMailSavingService.dowork_internal(mailItem, x => saved = x))
+            var crmId = OutlookItemsMarkingHelper.GetCRMIdMark(mailItem);
+            EmailItemAddedEventArgs saved = string.IsNullOrEmpty(crmId) ? null : new EmailItemAddedEventArgs { Item = mailItem, RecordId = crmId };
+            if (saved == null && !await _proxyObject.OutlookCurrentSentMailSavingService.dowork_internal(mailItem, x => saved = x))
             {
                 ShowMessage(SyriBex.MiroRenExceptions.MessagesConfig.UnableToSaveMailToCrm);
                 return;
