@@ -469,7 +469,8 @@ namespace OutlookHost
         #endregion
 
         /// <summary>
-        /// Runs the action on the window's thread: at once when already there, else posted.
+        /// Runs the action on the window's thread and returns when it is done, as Outlook carries out
+        /// a task pane's change on its own thread before the caller goes on.
         /// </summary>
         private void onUi(Action action)
         {
@@ -480,14 +481,17 @@ namespace OutlookHost
                 action();
                 return;
             }
-            post(action);
+            post(action, true);
         }
 
-        private void post(Action action)
+        private void post(Action action, bool wait = false)
         {
             try
             {
-                BeginInvoke(action);
+                if (wait)
+                    Invoke(action);
+                else
+                    BeginInvoke(action);
             }
             catch (InvalidOperationException)
             {
