@@ -221,11 +221,11 @@ namespace VelteNor.Synchronization
             };
             ddMeetingsStatus = addFilter("ddMeetingsStatus", 140, 34);
             ddCallsStatus = addFilter("ddCallsStatus", 140, 62);
-            ddCallsDirection = addFilter("ddCallsDirection", 280, 62);
+            ddCallsDirection = addFilter("ddCallsDirection", 290, 62);
             ddTasksStatus = addFilter("ddTasksStatus", 140, 118);
             ddAccountsType = addFilter("ddAccountsType", 140, 146);
             ddLeadsStatus = addFilter("ddLeadsStatus", 140, 202);
-            ddLeadsCategory = addFilter("ddLeadsCategory", 280, 202);
+            ddLeadsCategory = addFilter("ddLeadsCategory", 290, 202);
 
             chkCrmToOutlook = new CheckBox { Name = "chkCrmToOutlook", Text = "ElrorenCRM to Outlook", Checked = true, Location = new Point(12, 268), Size = new Size(200, 22) };
             chkOutlookToCrm = new CheckBox { Name = "chkOutlookToCrm", Text = "Outlook to ElrorenCRM", Checked = true, Location = new Point(220, 268), Size = new Size(200, 22) };
@@ -248,7 +248,7 @@ namespace VelteNor.Synchronization
 
         private DropDownControl addFilter(string name, int left, int top)
         {
-            var dropDown = new DropDownControl { Name = name, Location = new Point(left, top), Size = new Size(125, 24) };
+            var dropDown = new DropDownControl { Name = name, Location = new Point(left, top), Height = 24 };
             Controls.Add(dropDown);
             return dropDown;
         }
