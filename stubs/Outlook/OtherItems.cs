@@ -148,11 +148,11 @@ namespace Microsoft.Office.Interop.Outlook
 
         /// <summary>
         /// As in Outlook, a note's body starts with its subject line; what is set is the text
-        /// that follows it.
+        /// that follows it; an empty note's body is empty.
         /// </summary>
         public override string Body
         {
-            get { return Subject + "\r\n" + _text; }
+            get { return Subject == "" && _text == "" ? "" : Subject + "\r\n" + _text; }
             set { _text = value ?? ""; }
         }
     }

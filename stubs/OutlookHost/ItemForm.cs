@@ -1,7 +1,7 @@
 // Stand-in for the Outlook host: the window in which the user opens an item and changes it. The
-// item's fields are edited in a property grid and its body as text; a note is only text, and its
-// first line is its subject, as in Outlook's note window. Save saves the item (ItemChange, or
-// ItemAdd for a new one).
+// item's fields are edited in a property grid and its body as text; a note's text has its subject
+// as its first line, as in Outlook's note window, and its grid sets what Outlook's Categorize sets.
+// Save saves the item (ItemChange, or ItemAdd for a new one).
 using System;
 using System.Drawing;
 using System.Windows.Forms;
@@ -30,8 +30,7 @@ namespace OutlookHost
 
             _body.Text = item.Body.Replace("\r\n", "\n").Replace("\n", Environment.NewLine);
             Controls.Add(_body);
-            if (!(item is NoteItem))
-                Controls.Add(new PropertyGrid { SelectedObject = item, Dock = DockStyle.Top, Height = 300 });
+            Controls.Add(new PropertyGrid { SelectedObject = item, Dock = DockStyle.Top, Height = 300 });
             Controls.Add(buttons);
             FormClosed += (sender, e) => { if (DialogResult == DialogResult.OK) saveItem(); };
         }
