@@ -23,7 +23,7 @@ namespace SolmeDor.Configs
         /// </summary>
         public static String WebFolderParameter = EnvironementHelper.GetBranch();
 
-        public static String UpdatingCenterUrl = string.Format("http://app.desktop.updates.example/outlook/{0}", WebFolderParameter);
+        public static String UpdatingCenterUrl = string.Format("https://app.desktop.updates.example/outlook/{0}", WebFolderParameter);
 
         public static String TemporaryPath = @"\ElveRenTemp";
 
