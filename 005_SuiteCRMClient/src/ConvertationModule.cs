@@ -79,9 +79,8 @@ namespace SuiteCRMClient
             // Every value is stringified and looked up exactly, so a null becomes "0" (Not
             // Started) and any text outside this table throws KeyNotFoundException.
             OutlookToComConfig.AddContract("Status", "", o => statusesToInt[(o ?? "0").ToString()]);
-            // A null status maps through "0", which this table does not hold, so a null CRM status
-            // throws; only an empty string falls back to Not Started.
-            CrmToOutlookConfig.AddContract("Status", "", o => statusesCrmToOutlook[(o ?? "0").ToString()]);
+            // A null or empty CRM status falls back to Not Started.
+            CrmToOutlookConfig.AddContract("Status", "", o => statusesCrmToOutlook[(o ?? "").ToString()]);
             // CRM priority text is mapped to 0-2 here and mapped back by the "priority" contract;
             // a null or empty value gives 0 (Low).
             CrmToOutlookConfig.AddContract("Importance", "", o => priorityToInt[(o ?? "0").ToString()]);

@@ -50,10 +50,9 @@ namespace SuiteCRMClient
             {
                 try
                 {
-                    // Reset before waiting, so a load that is still running can set it again
-                    // before this one starts.
-                    WithErrors = false;
+                    // Reset once no other load is running, so only this load's errors set it.
                     FilterSemaphore.WaitOne();
+                    WithErrors = false;
                     // Returning here still runs the finally block, so the semaphore is released.
                     if (!_crmProxy.IsActive()) return;
                     GetMeetingsFilters(checker);

@@ -127,8 +127,12 @@ namespace SuiteCRMClient
             }
             catch (Exception exception)
             {
-                // Any failure, including cancellation, is logged and returns null rather than a
-                // partial list.
+                // A cancellation propagates to the caller; any other failure is logged and returns
+                // null rather than a partial list.
+                if (exception is OperationCanceledException)
+                {
+                    throw;
+                }
                 Logger.Exception<RecordsManager<T>>("find items error", exception, true);
                 return null;
             }

@@ -11,7 +11,7 @@ namespace SuiteCRMClient
         private readonly CRMProxy _crmProxy;
 
         public bool KeepItAlive { get; set; }
-        private readonly CancellationTokenSource _cancellationTokenSource = new CancellationTokenSource();
+        private CancellationTokenSource _cancellationTokenSource = new CancellationTokenSource();
 
         public SessionKeeper(CRMProxy crmProxy)
         {
@@ -27,10 +27,12 @@ namespace SuiteCRMClient
             _cancellationTokenSource.Dispose();
         }
         /// <summary>
-        /// Calling this again starts another loop on the same token.
+        /// Calling this again starts another loop on the same token; after Stop, on a new one.
         /// </summary>
         public void Keep()
         {
+            if (_cancellationTokenSource.IsCancellationRequested)
+                _cancellationTokenSource = new CancellationTokenSource();
             KeepItAlive = true;
             Utils.Logger.Message<SessionKeeper>("Keeper is started");
             Task.Factory.StartNew(() =>

@@ -21,6 +21,7 @@ namespace ElveRen.Tests
             Assert.Equal(1, ConvertationModule.OutlookToComConfig.GetContract("Status", "Tasks")("In Progress"));
             Assert.Equal("Completed", ConvertationModule.ComToOutlookConfig.GetContract("Status", "Tasks")(2));
             Assert.Equal("Not Started", ConvertationModule.OutlookToCrmConfig.GetContract("status", "Tasks")(null));
+            Assert.Equal("Not Started", ConvertationModule.CrmToOutlookConfig.GetContract("Status", "Tasks")(null));
             Assert.Throws<System.Collections.Generic.KeyNotFoundException>(() => ConvertationModule.CrmToOutlookConfig.GetContract("Status", "Tasks")("Unknown"));
         }
 
