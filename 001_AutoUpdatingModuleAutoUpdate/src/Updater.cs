@@ -99,7 +99,16 @@ namespace AutoUpdatingModule.AutoUpdate
             {
                 try
                 {
-                    DealWithDownloadErrors();
+                    // A failed download stops the update before anything is installed; a cancel
+                    // comes from Cancel, which has already stopped it.
+                    if (e.Error != null && !e.Cancelled)
+                    {
+                        clientWorkAreCancelled = true;
+                        Logger.Exception<Updater>("File downloading error", e.Error, true);
+                        ShowError();
+                    }
+                    else
+                        DealWithDownloadErrors();
                     evtPerDonwload.Set();
                 }
                 catch (Exception ex)
@@ -188,7 +197,8 @@ namespace AutoUpdatingModule.AutoUpdate
                 
                 DownloadConfirmationWindow.Close();
 
-                StartProcess(ConstFile.BOOTSTRAPPERPATH, ConstFile.BOOTSTRAPPERARGUMENTS);
+                if (StartProcess(ConstFile.BOOTSTRAPPERPATH, ConstFile.BOOTSTRAPPERARGUMENTS) == 0)
+                    throw new Exception(Configs.Errors.UnableToRunBootstrapper);
 
                
 
@@ -196,7 +206,7 @@ namespace AutoUpdatingModule.AutoUpdate
             catch (Exception ex)
             {
                 Logger.Exception<Updater>("Installing appliying error", ex, true);
-                throw ex;
+                ShowError();
             }
             finally
             {

@@ -95,6 +95,44 @@ namespace ElveRen.Tests
             Assert.Equal("", (await new UpdatesChecker().LookUpForUpdates()).Version);
         }
 
+        /// <summary>
+        /// Runs the update window modally on its own thread and clicks Download once it shows. Waits
+        /// for a failure box, closes it and keeps its title, then cancels the window as a user
+        /// would. Returns those titles and whether the window's thread ended in time.
+        /// </summary>
+        private static List<string> Update(FeedServer server, out bool closed)
+        {
+            var boxes = new List<string>();
+            var ui = new Thread(() =>
+            {
+                var updater = new Updater();
+                var window = updater.DownloadConfirmationWindow;
+                window.Shown += (s, e) => window.Controls.OfType<Button>().First(b => b.Text == "Download").PerformClick();
+                new UpdateDescriptor(new List<string> { "ElveRen.dll" }, server.Url + ConstFile.INSTALLERFILENAME,
+                    server.Url + ConstFile.BOOTSTRAPPERFILENAME, "1.0.1").AskForUpdate(updater, null);
+            }) { IsBackground = true };
+            ui.SetApartmentState(ApartmentState.STA);
+            ui.Start();
+            for (int i = 0; i < 150 && (ui.IsAlive || boxes.Count == 0); i++, Thread.Sleep(200))
+                foreach (Form open in Application.OpenForms.Cast<Form>().ToArray())
+                    if (open.Text == "Update is failed" || boxes.Count > 0)
+                    {
+                        if (open.Text == "Update is failed" && !open.Disposing && !open.IsDisposed) boxes.Add(open.Text);
+                        try { open.BeginInvoke(new Action(open.Close)); } catch (Exception) { }
+                    }
+            closed = ui.Join(TimeSpan.FromSeconds(1));
+            return boxes;
+        }
+
+        private static string LogSince(long length)
+        {
+            using (var log = new FileStream(Logger.LogFile, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+            {
+                log.Seek(length, SeekOrigin.Begin);
+                return new StreamReader(log).ReadToEnd();
+            }
+        }
+
         [Fact]
         public void UpdaterDownloadsTheInstallerAndTheBootstrapperIntoTheTempFolderAndTriesTheBootstrapper()
         {
@@ -106,33 +144,24 @@ namespace ElveRen.Tests
                 File.Delete(ConstFile.INSTALLERPATH);
                 File.Delete(ConstFile.BOOTSTRAPPERPATH);
                 long logLength = File.Exists(Logger.LogFile) ? new FileInfo(Logger.LogFile).Length : 0;
-                // The window runs modally on its own thread, Download is clicked once it shows, and
-                // the Updater closes it when both files are in. A failed download would show a
-                // message box, so the thread is a background one, waited for a limited time.
-                var ui = new Thread(() =>
-                {
-                    var updater = new Updater();
-                    var window = updater.DownloadConfirmationWindow;
-                    window.Shown += (s, e) => window.Controls.OfType<Button>().First(b => b.Text == "Download").PerformClick();
-                    new UpdateDescriptor(new List<string> { "ElveRen.dll" }, server.Url + ConstFile.INSTALLERFILENAME,
-                        server.Url + ConstFile.BOOTSTRAPPERFILENAME, "1.0.1").AskForUpdate(updater, null);
-                }) { IsBackground = true };
-                ui.SetApartmentState(ApartmentState.STA);
-                ui.Start();
-
-                bool closed = ui.Join(TimeSpan.FromSeconds(30));
-                // A failed download leaves error boxes open, which would keep the run from ending.
-                for (int i = 0; i < 50 && Application.OpenForms.Count > 0; i++, Thread.Sleep(200))
-                    foreach (Form open in Application.OpenForms.Cast<Form>().ToArray())
-                        try { open.BeginInvoke(new Action(open.Close)); } catch (Exception) { }
+                bool closed;
+                var boxes = Update(server, out closed);
                 Assert.True(closed, "the update window did not close");
                 Assert.Equal("installer", File.ReadAllText(ConstFile.INSTALLERPATH));
                 Assert.Equal("bootstrapper", File.ReadAllText(ConstFile.BOOTSTRAPPERPATH));
-                using (var log = new FileStream(Logger.LogFile, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
-                {
-                    log.Seek(logLength, SeekOrigin.Begin);
-                    Assert.Contains("Starting bootstrapper", new StreamReader(log).ReadToEnd());
-                }
+                Assert.Contains("Starting bootstrapper", LogSince(logLength));
+                // The placeholder bootstrapper is no program: the user is told that its start failed.
+                Assert.Equal(new[] { "Update is failed" }, boxes);
+
+                // A failed download stops the update before the bootstrapper, and says so. (Mono
+                // runs the window's awaited steps on the first window thread, so the case that
+                // needs them goes first.)
+                server.Files.Remove(ConstFile.INSTALLERFILENAME);
+                logLength = new FileInfo(Logger.LogFile).Length;
+                boxes = Update(server, out closed);
+                Assert.True(closed, "the update window did not close");
+                Assert.Equal(new[] { "Update is failed" }, boxes);
+                Assert.DoesNotContain("Starting bootstrapper", LogSince(logLength));
             }
         }
     }

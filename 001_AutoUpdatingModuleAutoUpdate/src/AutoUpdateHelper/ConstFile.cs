@@ -20,7 +20,7 @@ namespace AutoUpdatingModule.AutoUpdate.AutoUpdateHelper
 
         public static readonly string TEMPFOLDERNAME = Path.Combine(PathConfig.ApplicationDataDirectory, "temp");
         public static readonly string INSTALLERPATH = Path.Combine(TEMPFOLDERNAME, INSTALLERFILENAME);
-        public static string BOOTSTRAPPERARGUMENTS = "/addin ElveRen /installer " + INSTALLERPATH;
+        public static string BOOTSTRAPPERARGUMENTS = "/addin ElveRen /installer \"" + INSTALLERPATH + "\"";
         public static readonly string BOOTSTRAPPERPATH = Path.Combine(TEMPFOLDERNAME, BOOTSTRAPPERFILENAME);
         public static string InfoFileName = "elverenfiles.xml";
     }

@@ -68,7 +68,7 @@ namespace AutoUpdatingModule.AutoUpdate.AutoUpdateHelper
             List<string> conflicts = new List<string>();
             foreach (var rf in remoteFiles)
             {
-                LocalFile[] list = config.UpdateFileList.Where(x => rf.Key.Contains(x.Path)).ToArray();
+                LocalFile[] list = config.UpdateFileList.Where(x => rf.Key.Equals(x.Path)).ToArray();
                 if (!list.Any())
                     conflicts.Add(rf.Key);
                 else if (!list.Any(x => x.Hash.Equals(rf.Value.Hash)))
