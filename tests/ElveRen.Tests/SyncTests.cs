@@ -6,6 +6,7 @@ using ElveRen.OutlookOriented;
 using ElveRen.Synchronization;
 using ElveRen.SynchronizationModule;
 using Microsoft.Office.Interop.Outlook;
+using SolmeDor.Configs;
 using SuiteCRMClient;
 using SyriBex.Entities.CRM;
 using SyriBex.Entities.OUTLOOK;
@@ -114,6 +115,37 @@ namespace ElveRen.Tests
                 Assert.Equal("agreed terms", call.Body);
                 Assert.Equal(heldId, OutlookItemsMarkingHelper.GetCRMIdMark(call));
                 Assert.Equal("Elroren CRM Calls", call.Categories);
+            }
+        }
+
+        [Fact]
+        public async Task ACalendarItemInTheCallsCategoryBecomesACall()
+        {
+            using (var outlook = await RunningAddIn.Start(_crm, "ivan", "pw"))
+            {
+                AppointmentItem call = outlook.Folder(OlDefaultFolders.olFolderCalendar).Items.Add(OlItemType.olAppointmentItem);
+                call.Subject = "Rang Dan";
+                call.Categories = CrmCategoriesConfig.ModuleToCategory[CrmModulesConfig.Calls.Plural];
+
+                var record = ((OutlookHostItemsUpdatingService)outlook.AddIn.ProxyObject.HostItemUpdatingService).GetCrmEntityContainer(call, CRMFoldersNamesConfig.ElrorenCalendar);
+
+                Assert.Equal(CrmModulesConfig.Calls.Plural, record.Module);
+                Assert.Equal("Rang Dan", Assert.IsType<Call>(record.Entity).name);
+            }
+        }
+
+        [Fact]
+        public async Task ATaskItemBecomesATaskRecordWithItsStatusText()
+        {
+            using (var outlook = await RunningAddIn.Start(_crm, "ivan", "pw"))
+            {
+                TaskItem task = outlook.Folder(OlDefaultFolders.olFolderTasks, CRMFoldersNamesConfig.ElrorenTasks).Items.Add(OlItemType.olTaskItem);
+                task.Subject = "Ship it";
+                task.Status = OlTaskStatus.olTaskInProgress;
+
+                var record = ((OutlookHostItemsUpdatingService)outlook.AddIn.ProxyObject.HostItemUpdatingService).GetCrmEntityContainer(task, CRMFoldersNamesConfig.ElrorenTasks);
+
+                Assert.Equal("In Progress", Assert.IsType<CrmTask>(record.Entity).status);
             }
         }
 

@@ -86,13 +86,12 @@ namespace ElveRen.OutlookOriented
                 {
                     { "", typeof(OutlookAccount) },
                 });
-            // The calendar's two subfolders both map to OutlookAppointment, even though
-            // OutlookCall exists as a type.
+            // Meetings and calls share the calendar; an item's category tells them apart.
             FolderNameToOutlookTypeRelations.Add(CRMFoldersNamesConfig.ElrorenCalendar,
                 new Dictionary<string, Type>
                 {
                     { "CRM Meetings", typeof(OutlookAppointment) },
-                    { "CRM Calls", typeof(OutlookAppointment) },
+                    { "CRM Calls", typeof(OutlookCall) },
                 });
             FolderNameToOutlookTypeRelations.Add(CRMFoldersNamesConfig.ElrorenContacts,
                 new Dictionary<string, Type>

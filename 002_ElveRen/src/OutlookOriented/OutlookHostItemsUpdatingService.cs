@@ -154,8 +154,8 @@ namespace ElveRen.OutlookOriented
 		}
 
 		/// <summary>
-		/// Copies the mapped properties from the COM item onto a fresh wrapper; it uses the same
-		/// OutlookToComConfig contracts as the write path.
+		/// Copies the mapped properties from the COM item onto a fresh wrapper through the
+		/// ComToOutlookConfig contracts, the reverse of the write path.
 		/// </summary>
 		public TOutlook GetOutlookItem<TOutlook, TCom>(TCom comItem, string[] properties, string module) where TOutlook : IOutlookItem
 		{
@@ -164,7 +164,7 @@ namespace ElveRen.OutlookOriented
 			{
 				var propName = properties[i];
 				var comValue = _comHelper.GetProperty(comItem, propName) ?? string.Empty;
-				var result = SuiteCRMClient.ConvertationModule.OutlookToComConfig.GetContract(propName, module).Invoke(comValue);
+				var result = SuiteCRMClient.ConvertationModule.ComToOutlookConfig.GetContract(propName, module).Invoke(comValue);
 				_comHelper.SetProperty(outlookItem, propName, result);
 			}
 			return outlookItem;
