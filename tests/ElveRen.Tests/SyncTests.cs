@@ -347,6 +347,18 @@ namespace ElveRen.Tests
         }
 
         [Fact]
+        public void ARuleFieldEmptyOnOneSideIsComparedAsEmpty()
+        {
+            var strategy = SynchronizationStrategyBuilder.GetContactSynchronizationStrategy();
+            var crm = new Contact("u") { id = "c1", first_name = "Ann", last_name = "Lee" };
+            var outlook = new OutlookContact(null) { EntryID = "", FirstName = "Ann", LastName = "Lee", Email1Address = "ann@example.com" };
+
+            Assert.False(MergingHelper<OutlookContact, Contact>.isCopies(outlook, crm, strategy));
+            outlook.Email1Address = null;
+            Assert.True(MergingHelper<OutlookContact, Contact>.isCopies(outlook, crm, strategy));
+        }
+
+        [Fact]
         public void AnOutlookChangeCountsAsNewerOnlyFromTheNextSecond()
         {
             var merger = new MergingHelper<OutlookContact, Contact>(_session);

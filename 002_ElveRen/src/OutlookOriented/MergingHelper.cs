@@ -203,11 +203,10 @@ namespace ElveRen.OutlookOriented
                         var secondEntityProperty = typeOfOutlookItems.GetProperty(strategyResult.RelationsTokens[y].OutlookKey);
                         if (firstEntityProperty != null && secondEntityProperty != null)
                         {
-                            // A null property value throws here, because ToString is called
-                            // without a null check.
-                            var firstEntityValue = firstEntityProperty.GetValue(crmItem).ToString();
+                            // A null value compares as an empty one.
+                            var firstEntityValue = (firstEntityProperty.GetValue(crmItem) ?? "").ToString();
                             var firstEntityValueWithoutSpecials = RemoveSpecialCharacters(((Func<object, object>)CrmToOutlookConfig.GetContract(secondEntityProperty.Name,strategy.Module))(firstEntityValue).ToString());
-                            var secondEntityValue = secondEntityProperty.GetValue(outlookItem).ToString();
+                            var secondEntityValue = (secondEntityProperty.GetValue(outlookItem) ?? "").ToString();
                             var secondEntityValueWithoutSpecials = RemoveSpecialCharacters(secondEntityValue);
                             if (firstEntityValueWithoutSpecials != secondEntityValueWithoutSpecials)
                             {
