@@ -50,7 +50,7 @@ namespace ElveRen.OutlookOriented
 
 		/// <summary>
 		/// Creates the named text property when absent and writes it only when the value differs;
-		/// any failure is swallowed, so the mark may be missing without notice.
+		/// a failure is logged and not passed on to the caller.
 		/// </summary>
 		private static void setMark(object olItem, string value, string markName, bool save)
 		{
@@ -68,7 +68,7 @@ namespace ElveRen.OutlookOriented
 				}
 				else
 				{
-					if (customProperty.Value.ToString() != (value).ToString())
+					if ((customProperty.Value ?? "").ToString() != (value).ToString())
 					{
 						customProperty.Value = value;
 					}
@@ -81,9 +81,9 @@ namespace ElveRen.OutlookOriented
 					comHelper.InvokeMethodSave(olItem);
 				}
 			}
-			catch (System.Exception )
+			catch (System.Exception exception)
 			{
-
+				Logger.Exception<OutlookItemsMarkingHelper>("Mark setting error", exception);
 			}
 
 		}
