@@ -55,8 +55,8 @@ namespace ElveRen.OutlookOriented
                         }
                     }
 
-                    // Removal can leave stray separators; AddCategory only adds ", " when the text
-                    // does not already end in a comma.
+                    // Separators that removal left behind are dropped, e.g. "Red, " gives "Red".
+                    newCategories = new StringBuilder(string.Join(", ", newCategories.ToString().Split(',').Select(x => x.Trim()).Where(x => x != "")));
                     newCategories = AddCategory(newCategories, category);
                     com.SetProperty(olItem, "Categories", newCategories.ToString());
                 }
@@ -117,10 +117,12 @@ namespace ElveRen.OutlookOriented
                 if (category.Name.Equals(name))
                 {
                     if (category.Color != color) category.Color = color;
+                    CleaningUtil.Clear(category, "Category");
                     return;
                 }
+                CleaningUtil.Clear(category, "Category");
             }
-            categoryList.Add(name, color);
+            CleaningUtil.Clear(categoryList.Add(name, color), "Category");
         }
     }
 }
