@@ -51,16 +51,16 @@ namespace ElveRen.OutlookOriented
 				folders.ForEach(x => _folders.Add(x));
 				double currentPercentsPerFolder = percentsPerFolder / (folders.Count + 1);
 				enumerateItems(container, crmUserId, shift, currentPercentsPerFolder, items, progressListener);
-				enumerateFolders(container, crmUserId, shift, folders, currentPercentsPerFolder, manager,
+				enumerateFolders(container, crmUserId, shift + currentPercentsPerFolder, folders, currentPercentsPerFolder, manager,
 					progressListener);
 			}
 			catch (Exception ex)
 			{
 				Logger.Exception<OutlookMailItemInterpretator>("recurrent folder running error", ex, true);
 			}
-			// Returns the shift it was given, not the advanced one, so the next sibling folder
-			// starts its progress at the same point.
-			return shift;
+			// Returns the shift past this folder's whole share, where the next sibling folder
+			// starts its progress.
+			return shift + percentsPerFolder;
 		}
 		private void enumerateFolders(OutlookMailItemsContainer container, string crmUserId, double shift,
 			List<MAPIFolder> folders, double currentPercentsPerFolder, ContainersManager manager,
