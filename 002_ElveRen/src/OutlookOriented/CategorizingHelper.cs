@@ -23,9 +23,8 @@ namespace ElveRen.OutlookOriented
 
         public static string GetCategories(object olItem)
         { 
-            // Throws if the item has no Categories value, because ToString is called on the result
-            // directly.
-            string categories = new COMHelper().GetProperty(olItem, "Categories").ToString();
+            // An item with no Categories value gives an empty text.
+            string categories = (new COMHelper().GetProperty(olItem, "Categories") ?? "").ToString();
             return categories;
         }
 
@@ -37,7 +36,7 @@ namespace ElveRen.OutlookOriented
                 // An unknown module gives an empty category, which leaves the item untouched.
                 var category = CrmCategoriesConfig.ModuleToCategory.ContainsKey(module) ?
                     CrmCategoriesConfig.ModuleToCategory[module] : "";
-                var oldCategories = com.GetProperty(olItem, "Categories").ToString();
+                var oldCategories = (com.GetProperty(olItem, "Categories") ?? "").ToString();
                 var newCategories = new StringBuilder(oldCategories);
 
                 // Items already holding their module's category are not written again, which
