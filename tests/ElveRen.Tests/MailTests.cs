@@ -159,6 +159,29 @@ namespace ElveRen.Tests
         }
 
         [Fact]
+        public async Task StoppingTheServiceDuringAPassLeavesItRunningUntilItEndsOnce()
+        {
+            using (var outlook = await RunningAddIn.Start(_crm, "gina", "pw"))
+            {
+                var service = outlook.AddIn.ProxyObject.MailCheckingService;
+                var startedAfterStop = false;
+                var finished = 0;
+                service.MailSyncProgressChanged += (s, e) =>
+                {
+                    service.Dispose();
+                    startedAfterStop = service.IsStarted;
+                };
+                service.MailSyncFinished += (s, e) => finished++;
+
+                await service.RefreshCrmEmails();
+
+                Assert.True(startedAfterStop);
+                Assert.Equal(1, finished);
+                Assert.False(service.IsStarted);
+            }
+        }
+
+        [Fact]
         public async Task WithTheLastSyncOptionOnlyMailSentSinceThatDayIsFiled()
         {
             var tag = Guid.NewGuid().ToString("N").Substring(0, 8);

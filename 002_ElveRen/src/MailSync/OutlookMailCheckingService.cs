@@ -46,7 +46,7 @@ namespace ElveRen.MailSync
             MailSyncFinished += OnMailSyncFinished;
             AttachmentDownloadingService = new AttachmentDownloadingService(_crmUserSession);
 
-            _abw = new AbortableBackgroundWorker();
+            _abw = new AbortableBackgroundWorker { WorkerSupportsCancellation = true };
             // The handler is async void from the worker's point of view, so DoWork returns at the
             // first await. Faults inside are caught and logged within recurRefresh rather than
             // surfacing through the worker.
@@ -117,8 +117,8 @@ namespace ElveRen.MailSync
 
         /// <summary>
         /// Runs one pass when go is true and the CRM session is active, waits, then calls itself
-        /// again. Each call re-reads SyncSentEmails, so turning the setting off skips passes but
-        /// the timer keeps running.
+        /// again until the service is stopped. Each call re-reads SyncSentEmails, so turning the
+        /// setting off skips passes but the timer keeps running.
         /// </summary>
         private async Task recurRefresh(bool go)
         {
@@ -128,11 +128,6 @@ namespace ElveRen.MailSync
                 if (go && _crmUserSession.IsActive())
                 {
                     Logger.Message<OutlookMailCheckingService>("start recur refresh");
-                    // Each pass gets a fresh token source on Notifier, so a cancel only affects
-                    // the pass that is currently running.
-                    Notifier.CancellationTokenSource = new CancellationTokenSource();
-                    _token = Notifier.CancellationTokenSource.Token;
-                    CancellationRaiser.WithCancellation(this, _token);
                     await refreshCrmEmails().ConfigureAwait(false);
                 }
             }
@@ -148,6 +143,10 @@ namespace ElveRen.MailSync
             // The interval setting is in minutes. For example, 5 gives 5 * 60000 = 300000 ms. This
             // wait sits outside the try blocks, so it happens even after a failed pass.
             await Task.Delay(Settings.Default.SentMailsCheckingInterval * 60000);
+            if (_abw.CancellationPending)
+            {
+                return;
+            }
 
             try
             {
@@ -161,14 +160,10 @@ namespace ElveRen.MailSync
         }
 
         /// <summary>
-        /// Manual refresh. It replaces the shared token source and token, so any earlier cancel
-        /// handle no longer reaches this pass.
+        /// Manual refresh.
         /// </summary>
         public override async Task RefreshCrmEmails()
         {
-            Notifier.CancellationTokenSource = new CancellationTokenSource();
-            _token = Notifier.CancellationTokenSource.Token;
-            CancellationRaiser.WithCancellation(this, _token);
             await TryToRefreshCrmEmails();
         }
 
@@ -233,8 +228,23 @@ namespace ElveRen.MailSync
         {
             Logger.Message<OutlookMailCheckingService>("started = " + Started.ToString() + "; its " + (Started? "bad:(": "ok"));
             // This guard stops passes from overlapping: a timer pass and a manual pass cannot both
-            // run. An inactive session skips the pass without raising any events.
-            if (!Started && _crmUserSession.IsActive())
+            // run, since the check and the set happen under one lock. An inactive session skips
+            // the pass without raising any events.
+            bool go;
+            lock (_abw)
+            {
+                go = !Started && _crmUserSession.IsActive();
+                if (go)
+                {
+                    // Each pass gets a fresh token source on Notifier, so a cancel only affects
+                    // the pass that is currently running.
+                    Notifier.CancellationTokenSource = new CancellationTokenSource();
+                    _token = Notifier.CancellationTokenSource.Token;
+                    CancellationRaiser.WithCancellation(this, _token);
+                    Started = true;
+                }
+            }
+            if (go)
             {
                 // The result is pre-built so that setFinished in finally always receives a
                 // non-null result, even when the pass throws.
@@ -383,13 +393,12 @@ namespace ElveRen.MailSync
                 }
 
                 Logger.Message<OutlookMailCheckingService>("stop");
-                // The worker is aborted only while a pass is running. setFinished is then called
-                // directly, because the aborted pass never reaches its own finally.
-                if (_abw != null && Started)
+                // The worker's thread has left at the first await, so the timer loop is ended
+                // through the worker's cancel flag. A running pass stops at its next cancellation
+                // check and reports its finish from its own finally.
+                if (_abw != null)
                 {
-                    Started = false;
-                    _abw.Abort();
-                    setFinished(new VelteNor.Services.SynchronizationResult());
+                    _abw.CancelAsync();
                     Logger.Message<OutlookMailCheckingService>("aborted succefully");
                 }
             }
@@ -405,8 +414,7 @@ namespace ElveRen.MailSync
         /// </summary>
         public override void Dispose()
         {
-            // Stop runs before unsubscribing, so the finish event raised by an abort still reaches
-            // OnMailSyncFinished.
+            // Stop only cancels; a running pass finishes after these handlers are gone.
             Stop();
             MailSyncProgressChanged -= OnMailSyncProgressChanged;
             MailSyncFinished -= OnMailSyncFinished;
