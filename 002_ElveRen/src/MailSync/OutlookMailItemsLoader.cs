@@ -30,6 +30,9 @@ namespace ElveRen.MailSync
         /// </summary>
         public async Task<OutlookMailItemsContainer> Get(ContainersManager manager)
         {
+            // The token is held by CancellationRaiser, not by _token, so a cancel that came before
+            // the task starts is checked here.
+            CancellationRaiser.MayBeAborted(this);
             return await Task.Factory.StartNew(() =>
             {
                 var result = new OutlookMailItemsContainer();
@@ -39,18 +42,28 @@ namespace ElveRen.MailSync
                 var reader = new OutlookMailItemInterpretator(_crmUserSession);
                 CancellationRaiser.PopulateCancellationToken(this, reader);
 
-                // ToArray takes a snapshot, so changes to the manager's list during the walk do
-                // not break the loop.
-                foreach (var sentEmailsFolderContainer in manager.Containers.ToArray())
+                try
                 {
-                    Logger.Message<OutlookMailItemsLoader>("reworking folder: " + sentEmailsFolderContainer.DisplayName);
+                    // ToArray takes a snapshot, so changes to the manager's list during the walk do
+                    // not break the loop.
+                    foreach (var sentEmailsFolderContainer in manager.Containers.ToArray())
+                    {
+                        Logger.Message<OutlookMailItemsLoader>("reworking folder: " + sentEmailsFolderContainer.DisplayName);
 
-                    CancellationRaiser.MayBeAborted(this);
+                        CancellationRaiser.MayBeAborted(this);
 
-                    // Each progress update carries the name of the folder being read.
-                    reader.GetMailItems(result, sentEmailsFolderContainer.Folder, userName, manager,
-                        ((d) => { _progressListener(getListenerMessage(sentEmailsFolderContainer.DisplayName), d); })
-                    );
+                        // Each progress update carries the name of the folder being read.
+                        reader.GetMailItems(result, sentEmailsFolderContainer.Folder, userName, manager,
+                            ((d) => { _progressListener(getListenerMessage(sentEmailsFolderContainer.DisplayName), d); })
+                        );
+                    }
+                }
+                catch
+                {
+                    // A cancelled or failed walk returns no container, so the mails collected so
+                    // far are released here.
+                    result.Dispose();
+                    throw;
                 }
 
                 return result;
