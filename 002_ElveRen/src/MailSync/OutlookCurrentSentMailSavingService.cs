@@ -189,7 +189,9 @@ namespace ElveRen.MailSync
                                 break;
                             }
                     }
+                    CleaningUtil.Clear(recepient, "recipient");
                 }
+                CleaningUtil.Clear(recepients, "recipients");
                 // The trailing ", " is removed from the To list. For example, "a@x, b@y, " becomes
                 // "a@x, b@y".
                 if (toStringBuilder.Length > 2)
@@ -222,7 +224,7 @@ namespace ElveRen.MailSync
             string fiasco = email;
             foreach (eGetEntryListResult entry in entries.Values)
             {
-                var entryListItem = entry.entry_list.FirstOrDefault(x => x.NameValues.FirstOrDefault(y => y.name == "email1").value == email);
+                var entryListItem = entry.entry_list.FirstOrDefault(x => x.NameValues?.FirstOrDefault(y => y.name == "email1")?.value == email);
                 if (entryListItem != null && entryListItem.NameValues != null)
                 {
                     var name = entryListItem.NameValues.FirstOrDefault(x => x.name == "name");
@@ -232,7 +234,7 @@ namespace ElveRen.MailSync
                         // The alias takes the form "Name <email>", and the first matching entry
                         // across the lists wins. When nothing matches, the bare address is
                         // returned.
-                        fiasco = name.ToString().Trim() + " <" + email + ">";
+                        fiasco = name.value?.Trim() + " <" + email + ">";
 
                         return fiasco;
                     }
@@ -414,7 +416,7 @@ namespace ElveRen.MailSync
                     // An address counts as existing only when an email_address value matches it
                     // exactly as a string. Any other difference in spelling makes it a candidate
                     // for creation.
-                    if (!emailAddressInfo.entry_list.Any(x =>
+                    if (emailAddressInfo?.entry_list == null || !emailAddressInfo.entry_list.Any(x =>
                         x != null && x.NameValues != null && x.NameValues.Any(y =>
                             y.name == "email_address" && y.value == splitsAddress)))
                     {
