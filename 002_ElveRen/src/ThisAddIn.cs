@@ -78,8 +78,8 @@ namespace ElveRen
         }
 
         /// <summary>
-        /// The mail checking loop of a disposed proxy object keeps its timer; dropping the session
-        /// it was built with keeps that loop idle.
+        /// The mail checking loop of a disposed proxy object ends at its next tick; dropping the
+        /// session it was built with keeps that loop idle until then.
         /// </summary>
         private void unload()
         {
