@@ -224,7 +224,6 @@ namespace ElveRen.OutlookOriented
 			// One Items collection is kept per discovered sent folder so the same collections can
 			// be released on unload.
 			SentItems = SentFoldersContainers.Select(x => x.Folder.Items).ToList();
-			SentItems.ForEach(CleaningUtil.ClearComObject);
 			// Sorting by ReceivedTime orders each sent folder's items by time.
 			SentItems.ForEach(sentItems => sentItems.Sort("[ReceivedTime]"));
 		}
