@@ -110,6 +110,18 @@ namespace ElveRen.Tests
         }
 
         [Fact]
+        public async Task ARestrictedActionRunsWithoutItsAlternativeWhenLoggedIn()
+        {
+            using (var outlook = await RunningAddIn.Start(_crm))
+            {
+                var ran = new List<string>();
+                outlook.AddIn.ProxyObject.RestrictLoggedInAction(() => ran.Add("action"), () => ran.Add("alternative"));
+
+                Assert.Equal(new[] { "action" }, ran);
+            }
+        }
+
+        [Fact]
         public async Task TheItemContextMenuOffersArchiveAndAddOnlyForAMail()
         {
             using (var outlook = await RunningAddIn.Start(_crm))

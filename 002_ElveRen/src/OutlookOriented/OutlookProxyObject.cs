@@ -114,10 +114,7 @@ namespace ElveRen.OutlookOriented
 			{
 				action();
 			}
-			
-			// otherwiseAction runs whether or not action ran, so it acts as a follow-up step
-			// rather than as an alternative.
-			if(otherwiseAction != null)
+			else if(otherwiseAction != null)
 			{
 				otherwiseAction();
 			}

@@ -75,7 +75,7 @@ namespace ElveRen.OutlookOriented
 
         /// <summary>
         /// Gives the user one chance to sign in through settings; action runs only if the session
-        /// is active afterwards. otherwiseAction, when given, always runs, logged in or not.
+        /// is active afterwards. otherwiseAction, when given, runs only if it is not.
         /// </summary>
         public void RestrictLoggedInAction(Action action, Action otherwiseAction = null)
         {
@@ -86,7 +86,7 @@ namespace ElveRen.OutlookOriented
             {
                 action.Invoke();
             }
-            if (otherwiseAction != null)
+            else if (otherwiseAction != null)
             {
                 otherwiseAction.Invoke();
             }
