@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using System.Threading.Tasks;
 using ElveRen.OutlookOriented;
 using ElveRen.Synchronization;
@@ -325,6 +326,24 @@ namespace ElveRen.Tests
                 Assert.Contains(outlook.Folder(OlDefaultFolders.olFolderContacts, "Elroren CRM Contacts").Items.OfType<ContactItem>(), x => x.LastName == "Fox " + tag);
                 Assert.False(SynchronizationProcessStatus.SYNC_IS_IN_PROCESS);
             }
+        }
+
+        /// <summary>
+        /// The form closes with a filter list left open; a click anywhere afterwards passes the
+        /// application's message filter.
+        /// </summary>
+        [Fact]
+        public void AClickAfterTheFormClosedWithAFilterListOpenIsLeftAlone()
+        {
+            var form = new SynchronizationForm(new CRMProxy());
+            var textBox = form.Controls.Find("innerTextBox", true).First();
+            Assert.NotEqual(IntPtr.Zero, form.Handle);
+            typeof(System.Windows.Forms.Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(textBox, new object[] { EventArgs.Empty });
+            form.Close();
+            Assert.True(form.IsDisposed);
+
+            var click = System.Windows.Forms.Message.Create(IntPtr.Zero, 0x201, IntPtr.Zero, IntPtr.Zero);
+            System.Windows.Forms.Application.FilterMessage(ref click);
         }
     }
 

@@ -15,7 +15,7 @@ namespace ElveRen.SynchronizationModule
     {
         /// <summary>
         /// A single message filter is shared by every instance and added to the application only
-        /// once; each instance subscribes its own handlers to it.
+        /// once; each instance subscribes its own handlers to it until it is disposed.
         /// </summary>
         private static MyFilter mf;
         private System.ComponentModel.IContainer components = null;
@@ -193,6 +193,11 @@ namespace ElveRen.SynchronizationModule
             if (disposing && (components != null))
             {
                 components.Dispose();
+            }
+            if (disposing)
+            {
+                mf.MouseDown -= this.mf_MouseDown;
+                mf.KeyUp -= this.mf_KeyUp;
             }
             base.Dispose(disposing);
         }
