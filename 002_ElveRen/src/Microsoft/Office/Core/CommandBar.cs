@@ -21,6 +21,8 @@ namespace Microsoft.Office.Core
     {
         #region Methods
 
+        void _VtblGap1_2();
+
         /// <summary>
         /// All arguments are optional variants; pass Type.Missing to skip one, as the callers do.
         /// </summary>
@@ -36,6 +38,8 @@ namespace Microsoft.Office.Core
     [ComImport]
     public interface CommandBar : _IMsoOleAccDispObj, IAccessible
     {
+        void _VtblGap1_26();
+
         /// <summary>
         /// A collection of all of the CommandBarControl objects in the command bar
         /// </summary>
