@@ -364,6 +364,7 @@ namespace ElveRen.OutlookOriented
             };
 
             form.ShowDialog();
+            form.Dispose();
         }
 
         /// <summary>
