@@ -140,8 +140,9 @@ namespace ElveRen.SynchronizationModule
             // here with InvalidCastException.
             var fromOutlookList = new List<TOutlookType>(fromOutlook.Items.Select(x => (TOutlookType)x));
 
-            // The handler is added on every call and never removed, so running the same direction
-            // object again forwards each progress event once more per earlier run.
+            // The handler is removed before it is added, so running the same direction object
+            // again forwards each progress event only once.
+            synchronizationDirection.ProgressEventHandler -= ProgressEventHandler;
             synchronizationDirection.ProgressEventHandler += ProgressEventHandler;
 
             await synchronizationDirection.Merge<TOutlookType, TCrmType, TComType>(_updatingService, fromOutlookList, fromCrm, _strategy, _setting, filters).ConfigureAwait(false);
