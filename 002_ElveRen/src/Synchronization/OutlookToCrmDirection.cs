@@ -111,7 +111,7 @@ namespace ElveRen.Synchronization
         /// </summary>
         public void ProgressChanged(int done, int total)
         {
-            int val = (int)((double)100 * Math.Round((double)((double)done / (double)total), 2));
+            int val = (int)Math.Round((double)100 * Math.Round((double)((double)done / (double)total), 2));
             if (ProgressEventHandler != null)
             {
                 ProgressEventHandler(this, new ProgressChangedEventArgs(val, this));
