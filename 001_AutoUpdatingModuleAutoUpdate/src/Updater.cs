@@ -20,7 +20,7 @@ namespace AutoUpdatingModule.AutoUpdate
 
         private string downloadingStatus = string.Empty;
         private ManualResetEvent evtDownload = null;
-        private ManualResetEvent evtPerDonwload = null;
+        private ManualResetEvent evtPerDownload = null;
         private WebClient clientDownload = null;
         
         private string _tempFolder = string.Empty;
@@ -37,7 +37,7 @@ namespace AutoUpdatingModule.AutoUpdate
         public Updater()
         {
             DownloadConfirmationWindow = new UpdateForm(this);
-            IsLoaded += (param1, param2) =>
+            IsLoaded += (sender, e) =>
             {
                 DownloadConfirmationWindow.Invoke((Action)(() => DownloadConfirmationWindow.Close()));
             };
@@ -67,7 +67,7 @@ namespace AutoUpdatingModule.AutoUpdate
             return Task.Factory.StartNew(() =>
             {
                
-                    evtPerDonwload = new ManualResetEvent(false);
+                    evtPerDownload = new ManualResetEvent(false);
                     CreateTempFolder();
                     prepareWebClient();
 
@@ -109,7 +109,7 @@ namespace AutoUpdatingModule.AutoUpdate
                     }
                     else
                         DealWithDownloadErrors();
-                    evtPerDonwload.Set();
+                    evtPerDownload.Set();
                 }
                 catch (Exception ex)
                 {
@@ -143,10 +143,10 @@ namespace AutoUpdatingModule.AutoUpdate
             {
                 Uri urlAddress = new Uri(fileUrl);
 
-                evtPerDonwload.Reset();
+                evtPerDownload.Reset();
                 clientDownload.DownloadFileAsync(urlAddress, name);
 
-                evtPerDonwload.WaitOne();
+                evtPerDownload.WaitOne();
 
             }
             catch (Exception ex)
@@ -161,10 +161,10 @@ namespace AutoUpdatingModule.AutoUpdate
         {
             try
             {
-                Config Config = new Config();
+                Config config = new Config();
 
                 WebClient client = new WebClient();
-                string serverAnswer = client.DownloadString(Config.ServerUrl);
+                client.DownloadString(config.ServerUrl);
             }
             catch (Exception ex)
             {
@@ -260,9 +260,9 @@ namespace AutoUpdatingModule.AutoUpdate
             {
                 evtDownload.Set();
             }
-            if (evtPerDonwload != null)
+            if (evtPerDownload != null)
             {
-                evtPerDonwload.Set();
+                evtPerDownload.Set();
             }
 
             Result = false;
