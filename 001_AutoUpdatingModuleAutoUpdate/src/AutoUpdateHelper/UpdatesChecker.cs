@@ -45,7 +45,7 @@ namespace AutoUpdatingModule.AutoUpdate.AutoUpdateHelper
 
                                                                          return CheckFiles(remoteFiles);
                                                                      });
-            return new UpdateDescriptor(conflicts, getUrl(), getBootstrapper(), _version);
+            return new UpdateDescriptor(conflicts, getInstallerUrl(), getBootstrapperUrl(), _version);
         }
 
         public string CheckLastVersion()
@@ -87,27 +87,24 @@ namespace AutoUpdatingModule.AutoUpdate.AutoUpdateHelper
 
         private string getVersion()
         {
-            var version = document.DocumentElement.Attributes["version"].Value;
-            return version;
+            return document.DocumentElement.Attributes["version"].Value;
         }
 
-        private string getUrl()
+        private string getInstallerUrl()
         {
-            var path = document.DocumentElement?.Attributes["installerUrl"]?.Value;
-            return path;
+            return document.DocumentElement?.Attributes["installerUrl"]?.Value;
         }
 
-        private string getBootstrapper()
+        private string getBootstrapperUrl()
         {
-            var path = document.DocumentElement?.Attributes["bootstrapperUrl"]?.Value;
-            return path;
+            return document.DocumentElement?.Attributes["bootstrapperUrl"]?.Value;
         }
 
-        private void LoadDocument(string xml)
+        private void LoadDocument(string url)
         {
             // A failed load must not leave the previous check's feed behind.
             document.RemoveAll();
-            HttpWebRequest request = (HttpWebRequest)WebRequest.Create(xml);
+            HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
             // Get the response.
             HttpWebResponse response = (HttpWebResponse)request.GetResponse();
             using (StreamReader sr = new StreamReader(response.GetResponseStream(), new UTF8Encoding(false)))
