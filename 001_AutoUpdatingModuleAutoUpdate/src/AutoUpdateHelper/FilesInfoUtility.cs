@@ -19,11 +19,11 @@ namespace AutoUpdatingModule.AutoUpdate.AutoUpdateHelper
                     List<string> currentFilesList = directoryInfo.GetFiles().Select(x => x.Name).ToList();
                     List<DirectoryInfo> currentDirInfo = directoryInfo.GetDirectories().ToList();
                     localFiles.AddRange(GetFilesInfo(currentFilesList, md5, path));
-                    foreach (DirectoryInfo directoryInfo1 in currentDirInfo)
+                    foreach (DirectoryInfo subDirectoryInfo in currentDirInfo)
                     {
                         localFiles.AddRange(
                             GetFilesInfo(
-                                directoryInfo1.GetFiles().Select(x => directoryInfo1.Name + @"\" + x.ToString()).ToList(), md5,
+                                subDirectoryInfo.GetFiles().Select(x => subDirectoryInfo.Name + @"\" + x.ToString()).ToList(), md5,
                                 path));
                     }
                 }
@@ -46,9 +46,9 @@ namespace AutoUpdatingModule.AutoUpdate.AutoUpdateHelper
                     string hash = "";
                     using (var stream = System.IO.File.OpenRead(appFolder + @"\" + file))
                     {
-                        var res = md5.ComputeHash(stream);
-                        foreach (var re in res)
-                            hash += string.Format("{0:x2}", re);
+                        var hashBytes = md5.ComputeHash(stream);
+                        foreach (var hashByte in hashBytes)
+                            hash += string.Format("{0:x2}", hashByte);
                     }
                     localFiles.Add(new LocalFile(file, hash));
                 }
