@@ -89,7 +89,7 @@ namespace ElveRen.OutlookOriented
                     {
                         // A store that throws while its id is read is logged and skipped, so one
                         // broken store does not stop the search.
-                        if ((account.DeliveryStore.StoreID == store.StoreID))
+                        if (account.DeliveryStore.StoreID == store.StoreID)
                         {
                             return store;
                         }
@@ -110,7 +110,7 @@ namespace ElveRen.OutlookOriented
             {
                 foreach (Account account in this._nameSpace.Accounts.OfType<Account>())
                 {
-                    if ((account.CurrentUser.EntryID == this._nameSpace.CurrentUser.EntryID))
+                    if (account.CurrentUser.EntryID == this._nameSpace.CurrentUser.EntryID)
                     {
                         return account;
                     }
@@ -130,23 +130,23 @@ namespace ElveRen.OutlookOriented
         /// </summary>
         public int GetEntriesCount()
         {
-            int num = 0;
+            int entriesCount = 0;
             List<MAPIFolder> folders = Instance.GetFolders();
             Logger.Message<MAPIProxy>("Get entries count");
-            foreach (MAPIFolder folder1 in folders)
+            foreach (MAPIFolder folder in folders)
             {
                 try
                 {
-                    int folterEntriesCount = Instance.GetFolterEntriesCount(folder1);
-                    Logger.Message<MAPIProxy>(folder1.Name + ": " + folterEntriesCount);
-                    num += folterEntriesCount;
+                    int folderEntriesCount = Instance.GetFolderEntriesCount(folder);
+                    Logger.Message<MAPIProxy>(folder.Name + ": " + folderEntriesCount);
+                    entriesCount += folderEntriesCount;
                 }
                 catch (Exception exception)
                 {
                     Logger.Exception<MAPIProxy>("get entries count error in iteration", exception);
                 }
             }
-            return num;
+            return entriesCount;
         }
 
         /// <summary>
@@ -157,12 +157,12 @@ namespace ElveRen.OutlookOriented
         public void Clear()
         {
             List<MAPIFolder> folders = Instance.GetFolders();
-            int num = 0;
+            int clearedCount = 0;
             foreach (MAPIFolder folder in folders)
             {
                 Instance.ClearFolder(folder);
-                ++num;
-                int percents = (int)Math.Round(100.0 * (double)num / (double)folders.Count);
+                ++clearedCount;
+                int percents = (int)Math.Round(100.0 * clearedCount / folders.Count);
                 this.SetProgress(percents);
             }
         }
@@ -257,13 +257,12 @@ namespace ElveRen.OutlookOriented
                 }
                 catch (Exception ex)
                 {
-                    string premse = "Unable to remove item";
-                    Logger.Exception<MAPIProxy>(premse, ex);
+                    Logger.Exception<MAPIProxy>("Unable to remove item", ex);
                 }
             }
         }
 
-        public int GetFolterEntriesCount(MAPIFolder folder)
+        public int GetFolderEntriesCount(MAPIFolder folder)
         {
             return folder.Items.Count;
         }
@@ -291,17 +290,16 @@ namespace ElveRen.OutlookOriented
           MAPIFolder parentFolder,
           object type)
         {
-            MAPIFolder mapiFolder = null;
-            mapiFolder = this.searchFolder(name, parentFolder);
+            MAPIFolder mapiFolder = this.searchFolder(name, parentFolder);
             if (mapiFolder == null)
             {
                 try
                 {
-                    MAPIFolder mapiFolder1 = parentFolder.Folders.Add(name, type);
-                    if (mapiFolder1 == null)
+                    MAPIFolder createdFolder = parentFolder.Folders.Add(name, type);
+                    if (createdFolder == null)
                         throw new NullReferenceException();
                     else
-                        mapiFolder = mapiFolder1;
+                        mapiFolder = createdFolder;
                 }
                 catch (Exception ex)
                 {
@@ -327,7 +325,6 @@ namespace ElveRen.OutlookOriented
         {
             ContainersDiscoveryResult containersDiscoveryResult = new ContainersDiscoveryResult();
             NameSpace session = this._application.Session;
-            int num = 0;
             var accounts = new HashSet<Account>();
             try
             {
@@ -339,7 +336,6 @@ namespace ElveRen.OutlookOriented
                 // not depend on the store object afterwards.
                 foreach (Store store in session.Stores)
                 {
-                    ++num;
                     containersDiscoveryResult = this.reworkStore(containersDiscoveryResult, accounts, store);
                 }
             }
@@ -380,14 +376,14 @@ namespace ElveRen.OutlookOriented
             {
                 if (this.isPop3(accounts, store))
                 {
-                    string DisplayName = store.DisplayName;
+                    string displayName = store.DisplayName;
                     MAPIFolder defaultFolder = store.GetDefaultFolder(OlDefaultFolders.olFolderSentMail);
-                    Logger.Message<MAPIProxy>(DisplayName);
+                    Logger.Message<MAPIProxy>(displayName);
                     var folderContainer = new FolderContainer()
                     {
                         Folder = defaultFolder,
-                        DisplayName = EmailsExtractor.Extract(DisplayName),
-                        Recipient = string.IsNullOrEmpty(EmailsExtractor.Extract(DisplayName)) ? null : Globals.ThisAddIn.Application.Session.CreateRecipient(DisplayName)
+                        DisplayName = EmailsExtractor.Extract(displayName),
+                        Recipient = string.IsNullOrEmpty(EmailsExtractor.Extract(displayName)) ? null : Globals.ThisAddIn.Application.Session.CreateRecipient(displayName)
                     };
                     Logger.Message<MAPIProxy>(defaultFolder.DumpCom(new[] { "Name" }));
                     discoveryResult.AvailableContainers.Add(folderContainer);
@@ -455,7 +451,7 @@ namespace ElveRen.OutlookOriented
 
         public MAPIFolder DraftsMailFolder => this._store.GetDefaultFolder(OlDefaultFolders.olFolderDrafts);
 
-        public MAPIFolder TotalFolder => this._store.GetDefaultFolder(OlDefaultFolders.olPublicFoldersAllPublicFolders);
+        public MAPIFolder AllPublicFoldersFolder => this._store.GetDefaultFolder(OlDefaultFolders.olPublicFoldersAllPublicFolders);
 
         public MAPIFolder NotesFolder() => this._store.GetDefaultFolder(OlDefaultFolders.olFolderNotes);
         public MAPIFolder DefaultContactsFolder => this._store.GetDefaultFolder(OlDefaultFolders.olFolderContacts);
