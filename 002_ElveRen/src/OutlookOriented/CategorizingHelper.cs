@@ -24,8 +24,7 @@ namespace ElveRen.OutlookOriented
         public static string GetCategories(object olItem)
         { 
             // An item with no Categories value gives an empty text.
-            string categories = (new COMHelper().GetProperty(olItem, "Categories") ?? "").ToString();
-            return categories;
+            return (new COMHelper().GetProperty(olItem, "Categories") ?? "").ToString();
         }
 
         public static void Categorize(object olItem, string module)

@@ -154,9 +154,9 @@ namespace ElveRen.OutlookOriented
         private static List<TCrm> filter(List<TCrm> changedCrmItems, List<SyncFilterParameter> filters)
         {
             var typeOfItems = typeof(TCrm);
-            var _filters = filters.Where(x => x.Type == typeOfItems);
+            var typeFilters = filters.Where(x => x.Type == typeOfItems);
             var comHelper = new COMHelper();
-            foreach (var syncFilterParameter in _filters)
+            foreach (var syncFilterParameter in typeFilters)
             {
                 if (syncFilterParameter.Values.Count > 0)
                 {
@@ -196,16 +196,16 @@ namespace ElveRen.OutlookOriented
             {
                 for (var x = 0; x < strategy.ComparationRules.Count; x++)
                 {
-                    IComparationRule strategyResult = strategy.ComparationRules[x];
-                    for (var y = 0; y < strategyResult.RelationsTokens.Count; y++)
+                    IComparationRule comparationRule = strategy.ComparationRules[x];
+                    for (var y = 0; y < comparationRule.RelationsTokens.Count; y++)
                     {
-                        var firstEntityProperty = typeOfCrmItems.GetProperty(strategyResult.RelationsTokens[y].CrmKey);
-                        var secondEntityProperty = typeOfOutlookItems.GetProperty(strategyResult.RelationsTokens[y].OutlookKey);
+                        var firstEntityProperty = typeOfCrmItems.GetProperty(comparationRule.RelationsTokens[y].CrmKey);
+                        var secondEntityProperty = typeOfOutlookItems.GetProperty(comparationRule.RelationsTokens[y].OutlookKey);
                         if (firstEntityProperty != null && secondEntityProperty != null)
                         {
                             // A null value compares as an empty one.
                             var firstEntityValue = (firstEntityProperty.GetValue(crmItem) ?? "").ToString();
-                            var firstEntityValueWithoutSpecials = RemoveSpecialCharacters(((Func<object, object>)CrmToOutlookConfig.GetContract(secondEntityProperty.Name,strategy.Module))(firstEntityValue).ToString());
+                            var firstEntityValueWithoutSpecials = RemoveSpecialCharacters(CrmToOutlookConfig.GetContract(secondEntityProperty.Name,strategy.Module)(firstEntityValue).ToString());
                             var secondEntityValue = (secondEntityProperty.GetValue(outlookItem) ?? "").ToString();
                             var secondEntityValueWithoutSpecials = RemoveSpecialCharacters(secondEntityValue);
                             if (firstEntityValueWithoutSpecials != secondEntityValueWithoutSpecials)

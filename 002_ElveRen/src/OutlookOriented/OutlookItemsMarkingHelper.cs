@@ -68,7 +68,7 @@ namespace ElveRen.OutlookOriented
 				}
 				else
 				{
-					if ((customProperty.Value ?? "").ToString() != (value).ToString())
+					if ((customProperty.Value ?? "").ToString() != value.ToString())
 					{
 						customProperty.Value = value;
 					}
