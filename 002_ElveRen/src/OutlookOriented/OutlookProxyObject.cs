@@ -159,7 +159,7 @@ namespace ElveRen.OutlookOriented
 
 						// A sender that cannot be resolved gives an empty address, and such mail
 						// is not filed.
-						if (senderEmailAddress != ("")) 
+						if (senderEmailAddress != "") 
 						{
 							
 							OutlookCurrentSentMailSavingService.DoWork(mailItem, MailItemAddDone);

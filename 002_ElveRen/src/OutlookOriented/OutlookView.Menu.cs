@@ -85,11 +85,10 @@ namespace ElveRen.OutlookOriented
 
         public CommandBarButton AddCreationFormButton<T>(CommandBarPopup popup, string caption, Func<T> createFunc) where T : CreationForm
         {
-            var button = addButton(popup, caption, (CommandBarButton ctrl, ref bool cancelDefault) => addClick(ctrl, ref cancelDefault, createFunc));
-            return button;
+            return addButton(popup, caption, (CommandBarButton ctrl, ref bool cancelDefault) => addClick(ctrl, ref cancelDefault, createFunc));
         }
 
-        private CommandBarButton getObjMainMenu<T>(CommandBarPopup popup, string caption, Image image) where T : Form, IServiceForm, new()
+        private CommandBarButton addServiceFormButton<T>(CommandBarPopup popup, string caption, Image image) where T : Form, IServiceForm, new()
         {
             var button = addButton(popup, caption, contextMenuButton_Click<T>);
             try

@@ -372,18 +372,17 @@ namespace ElveRen.OutlookOriented
         /// selected item is a mail; Record Info is always added. selection[1] is the first item,
         /// since Outlook collections count from one.
         /// </summary>
-        private void Application_ItemContextMenuDisplay(CommandBar CommandBar, Selection Selection)
+        private void Application_ItemContextMenuDisplay(CommandBar commandBar, Selection selection)
         {
             ClearPopupButtonsStorage();
-            var selection = Selection;
             var msg = selection[1] as MailItem;
-            var popup = (CommandBarPopup)CommandBar.Controls.Add(MsoControlType.msoControlPopup,
+            var popup = (CommandBarPopup)commandBar.Controls.Add(MsoControlType.msoControlPopup,
                 System.Type.Missing, System.Type.Missing, System.Type.Missing, System.Type.Missing);
             popup.Caption = MiroRenCRMContentConfig.AddInName;
 
             if (msg != null)
             {
-                var archivePopupBtn = getObjMainMenu<frmArchive>(popup, "Archive", Resources.SuiteCRM2);
+                var archivePopupBtn = addServiceFormButton<frmArchive>(popup, "Archive", Resources.SuiteCRM2);
                 SaveButton("ArchivePopUp", archivePopupBtn);
 
                 var addPopup = (CommandBarPopup)popup.Controls.Add(MsoControlType.msoControlPopup, System.Type.Missing, System.Type.Missing, System.Type.Missing, System.Type.Missing);
@@ -407,15 +406,15 @@ namespace ElveRen.OutlookOriented
         /// </summary>
         private CommandBarPopup getAddEntryCommandBarPopup()
         {
-            var btn = (CommandBarPopup)CRMMenuBar2007.Controls.Add(MsoControlType.msoControlPopup,
+            var popup = (CommandBarPopup)CRMMenuBar2007.Controls.Add(MsoControlType.msoControlPopup,
                 System.Type.Missing, System.Type.Missing, System.Type.Missing, true);
-            btn.Caption = "Add";
-            btn.Visible = true;
-            btn.BeginGroup = true;
-            btn.TooltipText = "Add";
-            btn.Enabled = _crmProxy.IsActive();
+            popup.Caption = "Add";
+            popup.Visible = true;
+            popup.BeginGroup = true;
+            popup.TooltipText = "Add";
+            popup.Enabled = _crmProxy.IsActive();
             CRMMenuBar2007.Visible = true;
-            return btn;
+            return popup;
         }
 
         /// <summary>
