@@ -5,14 +5,14 @@ using stdole;
 namespace ElveRen.Menus
 {
     /// <summary>
-    /// This is the class we are going to use to convert C# images images to
+    /// This is the class we are going to use to convert C# images to
     /// IPictureDisp at run time.
     /// </summary>
     public sealed class RibbonImageHelper : AxHost
     {
         /// <summary>
         /// A private constructor that is never called. It is only here to
-        /// supress the default constructor which would include the public
+        /// suppress the default constructor which would include the public
         /// modifier.
         /// </summary>
         private RibbonImageHelper() : base(null)
