@@ -51,7 +51,7 @@ namespace ElveRen.MailSync
             // first await. Faults inside are caught and logged within recurRefresh rather than
             // surfacing through the worker.
             // The owner assigns the Notifier right after construction, so the loop waits for it.
-            _abw.DoWork += async (object a, DoWorkEventArgs d) => { SpinWait.SpinUntil(() => Notifier != null); await recurRefresh(ElveRen.Properties.Settings.Default.SyncSentEmails).ConfigureAwait(false); };
+            _abw.DoWork += async (object sender, DoWorkEventArgs e) => { SpinWait.SpinUntil(() => Notifier != null); await recurRefresh(ElveRen.Properties.Settings.Default.SyncSentEmails).ConfigureAwait(false); };
             // Starting the loop in the constructor means a pass can begin as soon as the service
             // exists.
             _abw.RunWorkerAsync();
@@ -337,8 +337,8 @@ namespace ElveRen.MailSync
                         {
                             // Only the first 50 new mails are written to the log, to keep the log
                             // line short. Resolving still uses the full list.
-                            var tenMails = outlookEmails.NewMailsDetected.Take(Math.Min(outlookEmails.NewMailsDetected.Count, 50));
-                            string ids = string.Join(",", tenMails);
+                            var loggedMails = outlookEmails.NewMailsDetected.Take(Math.Min(outlookEmails.NewMailsDetected.Count, 50));
+                            string ids = string.Join(",", loggedMails);
                             Logger.Message<OutlookMailCheckingService>("resolving existed emails (" + outlookEmails.NewMailsDetected.Count +
                                 " items): " + ids);
 
