@@ -26,9 +26,9 @@ namespace ElveRen.MailSync
         private clsSuiteCRMHelper clsSuiteCRMHelper;
         private EmailAddressRegistrationService EmailAddressRegistrationService;
 
-        public OutlookCurrentSentMailSavingService(CRMUsersession crmUserSessiony)
+        public OutlookCurrentSentMailSavingService(CRMUsersession crmUserSession)
         {
-            _crmUserSession = crmUserSessiony;
+            _crmUserSession = crmUserSession;
             _crmApi = new clsSuiteCRMHelper();
             // The registration service shares this session, so created addresses belong to the
             // same CRM user.
@@ -141,8 +141,8 @@ namespace ElveRen.MailSync
         {
             try
             {
-                var recordManageer = new RecordsManager<Email>(_crmUserSession);
-                var result = await recordManageer.SetRecord(email).ConfigureAwait(false);
+                var recordsManager = new RecordsManager<Email>(_crmUserSession);
+                var result = await recordsManager.SetRecord(email).ConfigureAwait(false);
                 // The error is logged, but ResultString is still returned. The caller decides
                 // success only from whether that id is empty.
                 if (!string.IsNullOrEmpty(result.Error))
@@ -221,7 +221,7 @@ namespace ElveRen.MailSync
         }
         private string getAlias(string email, Dictionary<string, eGetEntryListResult> entries)
         {
-            string fiasco = email;
+            string alias = email;
             foreach (eGetEntryListResult entry in entries.Values)
             {
                 var entryListItem = entry.entry_list.FirstOrDefault(x => x.NameValues?.FirstOrDefault(y => y.name == "email1")?.value == email);
@@ -234,13 +234,13 @@ namespace ElveRen.MailSync
                         // The alias takes the form "Name <email>", and the first matching entry
                         // across the lists wins. When nothing matches, the bare address is
                         // returned.
-                        fiasco = name.value?.Trim() + " <" + email + ">";
+                        alias = name.value?.Trim() + " <" + email + ">";
 
-                        return fiasco;
+                        return alias;
                     }
                 }
             }
-            return fiasco;
+            return alias;
         }
         protected Email getCrmEmail(MailItem OLitem)
         {
