@@ -330,7 +330,7 @@ namespace ElveRen.MailSync
                 if (_proxyObject.CurrentVersion > 14)
                 {
                     var sentValue = getSentTime(email);
-                    mailItem.PropertyAccessor.SetProperty("http://schemas.microsoft.com/mapi/proptag/0x00390040", sentValue);
+                    mailItem.PropertyAccessor.SetProperty(OutlookMailCheckingService.SUBMIT_TIME_PROPERTY_TAG, sentValue);
                 }
                 else
                 {
