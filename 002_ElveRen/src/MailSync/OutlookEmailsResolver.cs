@@ -69,7 +69,7 @@ namespace ElveRen.MailSync
                 ++index;
                 // Example: after 3 of 8 mails, 100 × 3 / 8 = 37.5, which is reported as 37 because
                 // the cast truncates.
-                double percent = 100.0 * ((double)index / (double)items);
+                double percent = 100.0 * ((double)index / items);
                 listener.Invoke(Configs.MessagesConfig.ResolvingNewOutlookItems, (int)percent);
             }
 

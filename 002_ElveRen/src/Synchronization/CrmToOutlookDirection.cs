@@ -56,11 +56,10 @@ namespace ElveRen.Synchronization
             // Degree of parallelism comes from configuration; an exception rethrown here surfaces
             // as an AggregateException from Parallel.ForEach.
             Parallel.ForEach(resultItems, new ParallelOptions { MaxDegreeOfParallelism = SynchronizingParallelismConfiguration.MaxThreadsInCrmDetailsDownloading },
-             resultOutlookItem =>
+             outlookItem =>
             {
                 try
                 {
-                    TOutlook outlookItem = resultOutlookItem;
                     // Mapped Outlook keys are passed as ignored properties to the updating
                     // service.
                     string[] ignore = (from x in strategy.PropertiesMapping select x.OutlookKey).ToArray();
@@ -128,7 +127,7 @@ namespace ElveRen.Synchronization
         /// </summary>
         public void ProgressChanged(int done, int total)
         {
-            int val = (int)Math.Round((double)100 * Math.Round((double)((double)done / (double)total), 2));
+            int val = (int)Math.Round(100 * Math.Round((double)done / total, 2));
             if (ProgressEventHandler != null)
             {
                 ProgressEventHandler(this, new ProgressChangedEventArgs(val, this));

@@ -54,8 +54,8 @@ namespace ElveRen.Synchronization
                      object sourceValue = comHelper.GetProperty(x, y);
                      try
                      {
-                         object tarValue = BeforeCmsSendingConfig.GetContract(y, strategy.Module)(sourceValue);
-                         comHelper.SetProperty(x, y, tarValue);
+                         object targetValue = BeforeCmsSendingConfig.GetContract(y, strategy.Module)(sourceValue);
+                         comHelper.SetProperty(x, y, targetValue);
                      }
                      catch (Exception ex)
                      {
@@ -78,7 +78,7 @@ namespace ElveRen.Synchronization
 
                     var res = await new RecordsManager<TCrm>(_crmUserSession).SetRecord(crmItem);
                     var resultId = res.ResultString;
-                    var outlookItem = (crmItem as ICrmItem).GetOutlookItem();
+                    var outlookItem = crmItem.GetOutlookItem();
                     if (outlookItem != null)
                     {
                         object item = outlookItem.GetOlItem();
@@ -111,7 +111,7 @@ namespace ElveRen.Synchronization
         /// </summary>
         public void ProgressChanged(int done, int total)
         {
-            int val = (int)Math.Round((double)100 * Math.Round((double)((double)done / (double)total), 2));
+            int val = (int)Math.Round(100 * Math.Round((double)done / total, 2));
             if (ProgressEventHandler != null)
             {
                 ProgressEventHandler(this, new ProgressChangedEventArgs(val, this));
