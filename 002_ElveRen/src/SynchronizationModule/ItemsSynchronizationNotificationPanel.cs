@@ -90,8 +90,7 @@ namespace ElveRen.SynchronizationModule
                 sb = sb.Append('(').Append(System.Math.Round(percentage, 2)).Append('%').Append(')');
             }
 
-            string progressString = sb.ToString();
-            this.ActionLabel.Text = progressString;
+            this.ActionLabel.Text = sb.ToString();
         }
         /// <summary>
         /// The label change runs first, synchronously on the UI thread. Then both the mail checking

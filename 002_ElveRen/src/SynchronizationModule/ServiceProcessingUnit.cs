@@ -112,9 +112,9 @@ namespace ElveRen.SynchronizationModule
             {
                 return;
             }
-            catch (System.Exception ioe) 
+            catch (System.Exception e) 
             {
-                throw new SugarOperationException(ioe);
+                throw new SugarOperationException(e);
             }
 
         }
