@@ -5,7 +5,7 @@ namespace ElveRen.LocalStore
   public interface IPreferences : IDisposable
   {
     string Folder { get; }
-    void Set<T>(string key, T obj);
+    void Set<T>(string key, T value);
     /// <summary>
     /// Returns defaultValue when the key is absent or holds null.
     /// </summary>

@@ -53,8 +53,7 @@ namespace ElveRen.LocalStore
           return new Dictionary<string, string>();
         }
         var restored = File.ReadAllText(_file);
-        var actual = JsonConvert.DeserializeObject<Dictionary<string, string>>(restored, Settings);
-        return actual;
+        return JsonConvert.DeserializeObject<Dictionary<string, string>>(restored, Settings);
       }
     }
 
@@ -63,10 +62,10 @@ namespace ElveRen.LocalStore
       var result = defaultValue;
       if (_dictionary.ContainsKey(key))
       {
-        var obj = _dictionary[key];
+        var stored = _dictionary[key];
         // Each stored value is itself a JSON string, so it is parsed again into the requested
         // type.
-        var deserialized = JsonConvert.DeserializeObject<T>(obj, Settings);
+        var deserialized = JsonConvert.DeserializeObject<T>(stored, Settings);
         // A stored JSON null gives the default value instead of null.
         if (deserialized != null)
         {
@@ -76,11 +75,11 @@ namespace ElveRen.LocalStore
       return result;
     }
 
-    public void Set<T>(string key, T obj)
+    public void Set<T>(string key, T value)
     {
       // The value is stored as a JSON string inside the JSON file, so the file holds doubly
       // encoded values.
-      var data = JsonConvert.SerializeObject(obj);
+      var data = JsonConvert.SerializeObject(value);
       if (_dictionary.ContainsKey(key))
       {
         _dictionary[key] = data;
