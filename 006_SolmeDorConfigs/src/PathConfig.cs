@@ -46,7 +46,7 @@ namespace SolmeDor.Configs
         {
             var storage = getStorageForUser(StorageDirectory, Math.Abs(domain.GetHashCode()).ToString());
             var storageFolder = getStorageForUser(storage, id);
-            var preferencesStorage = getStorageForUser(storageFolder, "Preferences");
+            getStorageForUser(storageFolder, "Preferences");
             return storageFolder;
         }
 
