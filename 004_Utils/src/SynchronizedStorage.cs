@@ -80,15 +80,15 @@ namespace Utils
             {
                 // Removes every key whose value equals the item; the item itself is returned even
                 // when nothing was removed.
-                var findedByBodyPart = from x in _namedCollection
+                var matchingEntries = from x in _namedCollection
                                         where x.Value.Equals(item)
                                         select x;
 
                 // The matches are copied first because removing entries while enumerating the
                 // dictionary would throw.
-                foreach (var fbb in findedByBodyPart.ToList())
+                foreach (var entry in matchingEntries.ToList())
                 {
-                    _namedCollection.Remove(fbb.Key);
+                    _namedCollection.Remove(entry.Key);
                 }
 
                 return item;

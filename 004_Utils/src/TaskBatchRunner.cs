@@ -37,21 +37,21 @@ namespace Utils
         {
             await Task.Factory.StartNew(delegate ()
             {
-                for (int countianted = 0; countianted < totalCount; countianted += this.MaxDegreeOfParallelism)
+                for (int batchStart = 0; batchStart < totalCount; batchStart += this.MaxDegreeOfParallelism)
                 {
                     // The last batch may be short, e.g. 10 items with limit 4 gives batches of 4,
                     // 4 and 2.
-                    int takeCount = Math.Min(this.MaxDegreeOfParallelism, totalCount - countianted);
+                    int takeCount = Math.Min(this.MaxDegreeOfParallelism, totalCount - batchStart);
 
-                    var takedTasks = new Task[takeCount];
+                    var batchTasks = new Task[takeCount];
 
-                    for (int taked = 0; taked < takeCount; taked++)
+                    for (int indexInBatch = 0; indexInBatch < takeCount; indexInBatch++)
                     {
                         CancellationRaiser.MayBeAborted(this);
 
                         // Computed per iteration, so each task's closure gets its own index rather
                         // than a shared loop variable.
-                        var itemInCollectionIndex = taked + countianted;
+                        var itemInCollectionIndex = indexInBatch + batchStart;
 
                         var item = Collection[itemInCollectionIndex];
 
@@ -60,12 +60,12 @@ namespace Utils
                             actionWithItem(item, itemInCollectionIndex);
                         });
 
-                        takedTasks[taked] = eachTask;
+                        batchTasks[indexInBatch] = eachTask;
                     }
 
                     // A failing task makes WaitAll throw an AggregateException, which ends the run
                     // and skips later batches.
-                    Task.WaitAll(takedTasks);
+                    Task.WaitAll(batchTasks);
                 }
             });
         }
