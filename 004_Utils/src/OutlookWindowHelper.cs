@@ -34,8 +34,7 @@ namespace Utils
         public OutlookWindowHelper()
         {
             var windowHandle = FindOutlookWindow();
-            var window = new ArbitraryWindow(windowHandle);
-            this.OutlookWindow = window;
+            this.OutlookWindow = new ArbitraryWindow(windowHandle);
         }
     }
 }

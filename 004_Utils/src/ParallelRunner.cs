@@ -36,8 +36,7 @@ namespace Utils
                 {
                     try
                     {
-                        var itemInCollectionIndex = i;
-                        actionWithItem(Collection[itemInCollectionIndex], itemInCollectionIndex);
+                        actionWithItem(Collection[i], i);
                     }
                     catch (Exception eachTaskException)
                     {

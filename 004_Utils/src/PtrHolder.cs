@@ -13,8 +13,7 @@ namespace Utils
             // The pointer must come from GCHandle.ToIntPtr on a handle that has not been freed
             // yet.
             GCHandle handle = (GCHandle)intPtr;
-            var hostObject = (T)handle.Target;
-            return hostObject;
+            return (T)handle.Target;
         }
     }
 }
