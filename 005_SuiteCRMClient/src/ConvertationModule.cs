@@ -93,13 +93,11 @@ namespace SuiteCRMClient
             OutlookToCrmConfig.AddContract("priority", "", o => intToPriority[Convert.ToInt32(o ?? 0)]);
             OutlookToCrmConfig.AddContract("description", "", o =>
             {
-                string body = (o ?? "").ToString();
-                return body;
+                return (o ?? "").ToString();
             });
             OutlookToCrmConfig.AddContract("duration_minutes", "", o =>
             {
-                string body = (o ?? "").ToString();
-                return body;
+                return (o ?? "").ToString();
             });
 
             // Drops everything up to and including the first newline. With no newline IndexOf
@@ -109,8 +107,7 @@ namespace SuiteCRMClient
             {
                 string body = (o ?? "").ToString();
                 int substringStartIndex = body.IndexOf("\n") + "\n".Length;
-                var value = body.Substring(substringStartIndex);
-                return value;
+                return body.Substring(substringStartIndex);
             });
 
 
@@ -144,38 +141,32 @@ namespace SuiteCRMClient
             // CRM date throws NullReferenceException.
             CrmToOutlookConfig.AddContract("LastModificationTime", "", o =>
             {
-                DateTime dateValue = DateHelper.FromMySqlDateString((o).ToString());
-                return dateValue;
+                return DateHelper.FromMySqlDateString(o.ToString());
             });
 
             CrmToOutlookConfig.AddContract("Sent", "", o =>
             {
-                DateTime dateValue = DateHelper.FromMySqlDateString((o).ToString());
-                return dateValue;
+                return DateHelper.FromMySqlDateString(o.ToString());
             });
 
             CrmToOutlookConfig.AddContract("Start", "", o =>
             {
-                DateTime dateValue = DateHelper.FromMySqlDateString((o).ToString());
-                return dateValue;
+                return DateHelper.FromMySqlDateString(o.ToString());
             });
 
             CrmToOutlookConfig.AddContract("End", "", o =>
             {
-                DateTime dateValue = DateHelper.FromMySqlDateString((o).ToString());
-                return dateValue;
+                return DateHelper.FromMySqlDateString(o.ToString());
             });
 
             CrmToOutlookConfig.AddContract("StartDate", "", o =>
             {
-                DateTime dateValue = DateHelper.FromMySqlDateString((o).ToString());
-                return dateValue;
+                return DateHelper.FromMySqlDateString(o.ToString());
             });
 
             CrmToOutlookConfig.AddContract("EndDate", "", o =>
             {
-                DateTime dateValue = DateHelper.FromMySqlDateString((o).ToString());
-                return dateValue;
+                return DateHelper.FromMySqlDateString(o.ToString());
             });
 
             CrmToOutlookConfig.AddContract("Duration", "", o =>
@@ -195,8 +186,7 @@ namespace SuiteCRMClient
             
             CrmToOutlookConfig.AddContract("DueDate", "", o =>
             {
-                DateTime dateValue = DateHelper.FromMySqlDateString((o).ToString());
-                return dateValue;
+                return DateHelper.FromMySqlDateString(o.ToString());
             });
 
             // The value must be a boxed DateTime or the cast throws. Year 4501 is sent as the
@@ -205,8 +195,7 @@ namespace SuiteCRMClient
             {
                 DateTime dateValue = (DateTime)o;
                 if (dateValue.Year == 4501) return "none";
-                string resDate = DateHelper.ToMySqlDateString(dateValue);
-                return resDate;
+                return DateHelper.ToMySqlDateString(dateValue);
             });
 
             OutlookToCrmConfig.AddContract("date_start", "", o =>
@@ -216,8 +205,7 @@ namespace SuiteCRMClient
                 // Seconds are cut off but milliseconds are kept, so 10:15:42.300 becomes
                 // 10:15:00.300 before formatting.
                 DateTime val = dateValue.Subtract(TimeSpan.FromSeconds(dateValue.Second));
-                string resDate = DateHelper.ToMySqlDateString(val);
-                return resDate;
+                return DateHelper.ToMySqlDateString(val);
             });
 
             OutlookToCrmConfig.AddContract("date_end", "", o =>
@@ -225,24 +213,21 @@ namespace SuiteCRMClient
                 DateTime dateValue = (DateTime)o;
                 if (dateValue.Year == 4501) return "none";
                 DateTime val = dateValue.Subtract(TimeSpan.FromSeconds(dateValue.Second));
-                string resDate = DateHelper.ToMySqlDateString(val);
-                return resDate;
+                return DateHelper.ToMySqlDateString(val);
             });
             
             OutlookToCrmConfig.AddContract("date_due", "", o =>
             {
                 DateTime dateValue = (DateTime)o;
                 if (dateValue.Year == 4501) return "none";
-                string resDate = DateHelper.ToMySqlDateString(dateValue);
-                return resDate;
+                return DateHelper.ToMySqlDateString(dateValue);
             });
 
             OutlookToCrmConfig.AddContract("date_sent", "", o =>
             {
                 DateTime dateValue = (DateTime)o;
                 if(dateValue.Year == 4501)return "none";
-                string resDate = DateHelper.ToMySqlDateString(dateValue);
-                return resDate;
+                return DateHelper.ToMySqlDateString(dateValue);
             });
         }
 
@@ -256,10 +241,10 @@ namespace SuiteCRMClient
             var strValue = (o ?? "").ToString();
             if (!string.IsNullOrEmpty(strValue))
             {
-                MaskedTextProvider _xx = new MaskedTextProvider("(999) 000-0000");
-                if (!_xx.Set((o ?? "").ToString()))
+                MaskedTextProvider mask = new MaskedTextProvider("(999) 000-0000");
+                if (!mask.Set((o ?? "").ToString()))
                     return strValue;
-                return _xx.ToDisplayString().Replace("_", "");
+                return mask.ToDisplayString().Replace("_", "");
                 
             }
             return "";
