@@ -15,7 +15,7 @@ namespace SuiteCRMClient
     /// </summary>
     public class CRMUsersession
     {
-        private const int LoginTimeout = 50000;
+        internal const int LoginTimeout = 50000;
 
         public CRMUsersession(CRMProxy crmProxy, string url, string userName, string password, string sessionId)
         {

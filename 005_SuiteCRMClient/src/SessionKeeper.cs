@@ -75,9 +75,7 @@ namespace SuiteCRMClient
             // Sends the stored username and password again to get a fresh session id.
             var loginRequest = new { username = session.ElrorenCrmUsername, password = session.ElrorenCrmPassword, remember = true };
             var loginData = new {credentials = loginRequest};
-            // Timeout given as 50000, presumably milliseconds.
-            var resultTask = await new RestClient(_crmProxy).GetResponse<Login>("login",loginData, 50000);
-            var login = resultTask;
+            var login = await new RestClient(_crmProxy).GetResponse<Login>("login",loginData, CRMUsersession.LoginTimeout);
             // A null reply leaves the old session id in place, yet the login is still logged.
             if (login != null)
             {
