@@ -41,7 +41,7 @@ namespace SuiteCRMClient
                 }
             }
             // The item is dumped to the log only in debug builds.
-            if (EnvironementHelper.IsExeInDebugMode())Logger.Message<CRMItemSerializer>($"Deserializing item: {(object)item.DumpJson()}");
+            if (EnvironementHelper.IsExeInDebugMode())Logger.Message<CRMItemSerializer>($"Deserializing item: {item.DumpJson()}");
             return item;
         }
 

@@ -28,11 +28,10 @@ namespace SuiteCRMClient
             var colNameVal = propInfo.Select(x =>
             {
                 var name = x.Name;
-                var nameValue = x.GetValue(entity);
+                var propertyValue = x.GetValue(entity);
                 var contractModify=ConvertationModule.BeforeCmsSendingConfig.GetContract(x.Name, module);
-                string value = nameValue == null ? string.Empty : contractModify(nameValue).ToString();
-                var nV= new eNameValue { name = name, value = value };
-                return nV;
+                string value = propertyValue == null ? string.Empty : contractModify(propertyValue).ToString();
+                return new eNameValue { name = name, value = value };
             });
             // assigned_user_id is always appended after the property pairs, so it can appear twice
             // if the entity has a property with that name.
@@ -47,10 +46,9 @@ namespace SuiteCRMClient
             var propInfo = typeof(T).GetProperties();
             var colNameVal = propInfo.ToDictionary(x => x.Name, x =>
             {
-                var nameValue = x.GetValue(entity);
+                var propertyValue = x.GetValue(entity);
                 var contractModify = ConvertationModule.BeforeCmsSendingConfig.GetContract(x.Name, module);
-                string value = nameValue == null ? string.Empty : contractModify(nameValue).ToString();
-                return value;
+                return propertyValue == null ? string.Empty : contractModify(propertyValue).ToString();
             });
             return new Dictionary<string, string>(colNameVal) { { "assigned_user_id", userId } };
         }

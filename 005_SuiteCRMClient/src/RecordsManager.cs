@@ -56,8 +56,8 @@ namespace SuiteCRMClient
             try
             {
                 string userId = _crmProxy.GetUserId();
-                var ee = new EntitiesSerializer(_crmProxy);
-                List<eNameValue> data = ee.Serialize(entity, userId, moduleName);
+                var serializer = new EntitiesSerializer(_crmProxy);
+                List<eNameValue> data = serializer.Serialize(entity, userId, moduleName);
                 // The flag value "0" is sent with every save.
                 data.Add(new eNameValue() {name = "update_date_modified", value = "0"});
             
@@ -93,15 +93,14 @@ namespace SuiteCRMClient
         {
             Dictionary<string, PropertyInfo> properties = _propertiesCache[_type];
             string[] fields = properties.Keys.ToArray();
-            List<T> result = await FindItems(where, properties, fields, progressListener);
-            return result;
+            return await FindItems(where, properties, fields, progressListener);
         }
 
         public async Task<List<T>> FindItems(string where, Dictionary<string, PropertyInfo> properties, string[] fields, Action<int> progressListener = null)
         {
             try
             {
-                Func<eEntryValue, T> deserializeHandeller = null;
+                Func<eEntryValue, T> deserializeHandler = null;
 
                 List<T> items = new List<T>();
                 string moduleName = _modulesCache[_type];
@@ -119,7 +118,7 @@ namespace SuiteCRMClient
 
                     // The deserializer delegate is built once on the first page and reused for
                     // every later page.
-                    items.AddRange(currentBuffer.entry_list.Select(deserializeHandeller ?? (deserializeHandeller = value => serializer.Deserialize<T>(value, properties, fields))));
+                    items.AddRange(currentBuffer.entry_list.Select(deserializeHandler ?? (deserializeHandler = value => serializer.Deserialize<T>(value, properties, fields))));
                     currentBuffer = await clsSuiteCRMHelper.GetEntryList(moduleName, where, "date_entered DESC", currentBuffer.next_offset, false, fields);
                     reportProgress(progressListener, currentBuffer);
                 }
