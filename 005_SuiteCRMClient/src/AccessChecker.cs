@@ -46,8 +46,7 @@ namespace SuiteCRMClient
         {
             var module = CrmModulesConfig.ModuleEntries
                 .FirstOrDefault(x => x.Plural == moduleAccess.Name);
-            var result = moduleAccess.edit && module != null && module.Singular == key;
-            return result;
+            return moduleAccess.edit && module != null && module.Singular == key;
         }
     }
 }

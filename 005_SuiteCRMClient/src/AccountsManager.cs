@@ -22,8 +22,7 @@ namespace SuiteCRMClient
             // 'O''Neil%'. Null searches like an empty prefix and matches every account.
             string query = "accounts.name LIKE '" + (val ?? string.Empty).Replace("'", "''") + "%'";
             var getEntryListResult =  await clsSuiteCRMHelper.GetEntryList("Accounts", query, "date_entered DESC", 0, false, new[] { "name", "id" });
-            List<eNameValue> lst = getENameValues(getEntryListResult);
-            return lst;
+            return getENameValues(getEntryListResult);
         }
 
         private List<eNameValue> getENameValues(eGetEntryListResult getEntryListResult)
@@ -51,8 +50,7 @@ namespace SuiteCRMClient
             try
             {
                 var getEntryListResult = await clsSuiteCRMHelper.GetEntryList("Accounts", "", "date_entered DESC", 0, false, new[] { "name", "id" });
-                List<eNameValue> lst = getENameValues(getEntryListResult);
-                return lst;
+                return getENameValues(getEntryListResult);
             }
             catch (Exception)
             { return null; }

@@ -135,11 +135,11 @@ namespace SuiteCRMClient
 
                 if (checker.CheckEditModuleAccess(CrmModulesConfig.Leads.Plural) && checker.CheckViewModuleAccess(CrmModulesConfig.Leads.Plural))
                 {
-                    var callsFields = clsSuiteCRMHelper.GetFields(CrmModulesConfig.Leads.Plural).Result;
-                    var status = getField(callsFields, "status");
+                    var leadsFields = clsSuiteCRMHelper.GetFields(CrmModulesConfig.Leads.Plural).Result;
+                    var status = getField(leadsFields, "status");
                     LeadsStatuses = setCollection(status, LeadsStatuses);
                     // The lead category comes from the custom field category_c.
-                    var category = getField(callsFields, "category_c");
+                    var category = getField(leadsFields, "category_c");
                     LeadsCategories = setCollection(category, LeadsCategories);
                 }
             }
@@ -158,8 +158,8 @@ namespace SuiteCRMClient
                 {
                     var accountsFields = clsSuiteCRMHelper.GetFields(CrmModulesConfig.Accounts.Plural).Result;
                     // Account types are read from the account_type field, not status.
-                    var status = getField(accountsFields, "account_type");
-                    AccountsTypes = setCollection(status, AccountsTypes);
+                    var accountType = getField(accountsFields, "account_type");
+                    AccountsTypes = setCollection(accountType, AccountsTypes);
                 }
             }
             catch (Exception e)
@@ -199,8 +199,7 @@ namespace SuiteCRMClient
         /// </summary>
         private static ObservableCollection<string> setCollection(eField field, ObservableCollection<string> collection)
         {
-            collection = field == null ? collection ?? new ObservableCollection<string>() : new ObservableCollection<string>(field.Options);
-            return collection;
+            return field == null ? collection ?? new ObservableCollection<string>() : new ObservableCollection<string>(field.Options);
         }
     }
 }
