@@ -15,7 +15,7 @@ namespace SyriBex.MiroRenExceptions
             string message, 
             string number, 
             string request) :
-            base(FormatExceptioMessage(message, number, request))
+            base(FormatExceptionMessage(message, number, request))
         {
         }
 
@@ -27,7 +27,7 @@ namespace SyriBex.MiroRenExceptions
         /// <param name="number">number of original exception</param>
         /// <param name="req">failed request</param>
         /// <returns>formatted exception message</returns>
-        private static string FormatExceptioMessage(string message, string number, string req)
+        private static string FormatExceptionMessage(string message, string number, string req)
         {
             // For example, ("Bad data", "40", "Get") gives "Sugar server error: Bad data (40) for
             // request Get".
@@ -42,9 +42,7 @@ namespace SyriBex.MiroRenExceptions
                 .Append(") for request ")
                     .Append(req);
 
-            var result = builder.ToString();
-
-            return result;
+            return builder.ToString();
         }
     }
 }
