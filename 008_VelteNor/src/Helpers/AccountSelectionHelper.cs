@@ -26,9 +26,9 @@ namespace VelteNor.Helpers
 			{
 				// Each entry's name holds the account id and its value the account name; the
 				// dialog's result is the id.
-				var selectedAccountId = accounts.FirstOrDefault(x => x.name == selectedAccount.ResultString).value;
+				var selectedAccountName = accounts.FirstOrDefault(x => x.name == selectedAccount.ResultString).value;
 				result = selectedAccount.ResultString;
-				accountTextBox.Text = selectedAccountId;
+				accountTextBox.Text = selectedAccountName;
 			}
 			return result;
 		}
