@@ -70,7 +70,7 @@ namespace VelteNor.Helpers
                     var outlookProp = outlookType.GetProperty(token.OutlookKey);
                     var val = crmProp.GetValue(crmItem);
                     val = ConvertationModule.CrmToOutlookConfig.GetContract
-                        ((token.OutlookKey), strategy.Module)(val);
+                        (token.OutlookKey, strategy.Module)(val);
                     outlookProp.SetValue(outlookCopy, val);
                 }
                 catch (Exception)
