@@ -1,6 +1,6 @@
 // Stand-in for the Outlook host's object model: Office command bars (menu bar and context
 // menus), their buttons and popups. The CommandBar and CommandBarControls interfaces are the
-// add-in's own (002_ElveRen/src/Microsoft/Office/Core/CommandBar.cs); the bars handed to the
+// add-in's own (Microsoft/Office/Core/CommandBar.cs); the bars handed to the
 // add-in reach them through LateBoundProxy.
 using System;
 using System.Collections;
