@@ -105,7 +105,7 @@ namespace SuiteCRMClient
         /// <summary>
         /// Stores the file as a note attached to the email.
         /// </summary>
-        public async Task UploadAttahcment(clsEmailAttachments attachment, string emailId)
+        public async Task UploadAttachment(clsEmailAttachments attachment, string emailId)
         {
             if (attachment.FileContentInBase64String == null)
             {

@@ -499,7 +499,7 @@ namespace ElveRen.MailSync
         {
             // This uses the same empty-user fallback as getCrmEmail when there is no session.
             var encodedFile = CRMBase64Encoder.Base64Encode(_crmUserSession != null ? _crmUserSession.UserId : string.Empty, attachment, OLItem);
-            await clsSuiteCRMHelper.UploadAttahcment(new clsEmailAttachments()
+            await clsSuiteCRMHelper.UploadAttachment(new clsEmailAttachments()
             {
                 DisplayName = attachment.DisplayName,
                 FileContentInBase64String = encodedFile

@@ -107,7 +107,7 @@ namespace ElveRen.Tests
                 date_sent = "2024-03-01 10:00:00"
             };
             var emailId = (await new RecordsManager<Email>(proxy).SetRecord(crmEmail)).ResultString;
-            await new clsSuiteCRMHelper(proxy).UploadAttahcment(new clsEmailAttachments { DisplayName = "terms.txt", FileContentInBase64String = Encoding.UTF8.GetBytes("the terms") }, emailId);
+            await new clsSuiteCRMHelper(proxy).UploadAttachment(new clsEmailAttachments { DisplayName = "terms.txt", FileContentInBase64String = Encoding.UTF8.GetBytes("the terms") }, emailId);
             MailItem unfiled = null;
 
             using (var outlook = await RunningAddIn.Start(_crm, "frank", "pw", app => unfiled = RunningAddIn.SendMail(app, "c@example.com", "Unfiled " + tag)))
